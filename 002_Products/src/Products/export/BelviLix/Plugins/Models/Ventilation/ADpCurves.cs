@@ -1,0 +1,6 @@
+namespace BelviLix.Plugins.Models.Ventilation
+{
+    public class ADpCurves
+    {
+    }
+}
