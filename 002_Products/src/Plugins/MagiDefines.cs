@@ -1,0 +1,9 @@
+namespace BelviLix.Plugins.MagiDefines
+{
+    public enum EWA_SystemType
+    {
+        NOT_IN_USE,
+        PrimaryHeatingSupply,
+        PrimaryHeatingReturn
+    }
+}
