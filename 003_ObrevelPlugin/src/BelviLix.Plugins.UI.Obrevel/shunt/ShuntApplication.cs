@@ -58,8 +58,8 @@ namespace BelviLix.Plugins.UI
                 if (belviLixPipeSystems.Count != 0)
                 {
                     double? belviLixCoilPressureRequirement = null;
-                    if (customerShunt.PrimCircuit.FlowFunction == (int)PrimaryCircuit.FlowFunctions.PressureOutgoing
-                        && customerShunt.CValve.Type == (int)ControlValveData.ValveType.Union)
+                    if (customerShunt.PrimCircuit.FlowFunction == (int)PrimaryCircuit.FlowType.Variable
+                        && customerShunt.CValve.Type == (int)ControlValve.ValveType.Standard)
                     {
                         belviLixCoilPressureRequirement = shuntService.ReadPrimCircuitPressureRequirement(belviLixPipeSystems);
                         if (!belviLixCoilPressureRequirement.HasValue)
@@ -90,7 +90,7 @@ namespace BelviLix.Plugins.UI
                         MessageBoxButton messageButton = MessageBoxButton.OK;
                         MessageBoxImage messageImage = MessageBoxImage.Information;
 
-                        int updateRes = shuntService.UpdateSingleShunt(customerShunt, belviLixShunt, ref resMsg);
+                        int updateRes = shuntService.UpdateSingleShunt(customerShunt, belviLixShunt, out resMsg);
 
                         if (updateRes == -1)    // operation failed
                         {
@@ -123,9 +123,9 @@ namespace BelviLix.Plugins.UI
                         List<BelviLixProjectSystem> belviLixPipeSystems = GetBelviLixPipingSystems();
                         if (belviLixPipeSystems.Count != 0)
                         {
-                            if (customerShunt.PrimCircuit.FlowFunction == (int)PrimaryCircuit.FlowFunctions.PressureOutgoing)  // pressure from outgoing
+                            if (customerShunt.PrimCircuit.FlowFunction == (int)PrimaryCircuit.FlowType.Variable)  // pressure from outgoing
                             {
-                                if (customerShunt.CValve.Type == (int)ControlValveData.ValveType.Union) // 3-way shunt or 2-way valve
+                                if (customerShunt.CValve.Type == (int)ControlValve.ValveType.Standard) // 3-way shunt or 2-way valve
                                 {
                                     if (!belviLixCoilPressureRequirement.HasValue)
                                     {
@@ -148,10 +148,9 @@ namespace BelviLix.Plugins.UI
                                     belviLixShuntList.Add(customerShunt);
                                 }
                             }
-                            else if (customerShunt.PrimCircuit.FlowFunction == (int)PrimaryCircuit.FlowFunctions.FlowControl) // flow control
+                            else if (customerShunt.PrimCircuit.FlowFunction == (int)PrimaryCircuit.FlowType.Constant) // flow control
                             {
-                                shuntService.UpdateShuntData(customerShunt: ref customerShunt,
-                                                belviLixPipeSystems: belviLixPipeSystems);
+                                shuntService.UpdateShuntData(ref customerShunt, null, belviLixPipeSystems);
 
                                 belviLixShuntList.Add(customerShunt);
                             }
@@ -335,7 +334,7 @@ namespace BelviLix.Plugins.UI
                 item.ProductCode = shunt.ProductCode;
                 item.UserCode = shunt.UserCode;
 
-                if (shunt.CalcStatus == (int)Shunt.CalcResults.OK)  // recalc ok
+                if (shunt.CalcStatus == (int)Shunt.CalcStatusValue.Success)  // recalc ok
                 {
                     item.CalcStatus = "Success";
                     if (shunt.ProductDataComparison(belviLixShuntList_[recalcShuntList_.IndexOf(shunt)]))
@@ -347,12 +346,12 @@ namespace BelviLix.Plugins.UI
                         item.OperType = "Unit replacement";
                     }
                 }
-                else if (shunt.CalcStatus == (int)Shunt.CalcResults.Error)  // recalc failed
+                else if (shunt.CalcStatus == (int)Shunt.CalcStatusValue.Error)  // recalc failed
                 {
                     item.CalcStatus = "Error";
                     item.OperType = "Please run update command";
                 }
-                else if (shunt.CalcStatus == (int)Shunt.CalcResults.Warning)    // recalc with warning
+                else if (shunt.CalcStatus == (int)Shunt.CalcStatusValue.Warning)    // recalc with warning
                 {
                     item.CalcStatus = "Warning";
                     if (shunt.ProductDataComparison(belviLixShuntList_[recalcShuntList_.IndexOf(shunt)]))

@@ -13,9 +13,6 @@ using BelviLix.Plugins.ViewModels;
 
 namespace BelviLix.Plugins.ConnectionModule
 {
-    using Welvidor.WPFAPI.Data;
-    using Obrevel.Plugins.Model;
-
     /// <summary>
     /// BIMpac specific web level connective class that enables starting to web browser application. This handles
     /// data transmission forth and back from opened web application.
@@ -108,11 +105,11 @@ namespace BelviLix.Plugins.ConnectionModule
             webApplicationViewModel.SpecialName = specialName;
             webApplicationViewModel.SpecialValue = specialValue;
 
-            if (mode == ConnectionMode.New)
+            if (mode == ConnectionMode.NEW_PROJECT)
             {
                 webApplicationViewModel.PostAction = "new";
             }
-            else if (mode == ConnectionMode.Update)
+            else if (mode == ConnectionMode.OPEN_AHUS)
             {
                 webApplicationViewModel.ProjectID = projectIn.Ahus[0].ParentID;
                 webApplicationViewModel.AhuID = projectIn.Ahus[0].ID;

@@ -28,7 +28,7 @@ namespace BelviLix.Plugins.UI
         if( busDevice != null )
         {
           this.AddStatistics(
-            BelviLixPluginStatistics.Action.Insert,
+            BelviLixPluginStatistics.Action.INSERT,
             airDevice.GetAirDeviceProductCodeAll(),
             busDevice,
             this.GetPlatformName(),
