@@ -14,6 +14,7 @@ namespace Autodesk.Revit.DB
         OST_MechanicalEquipment = -2001140,
         OST_DuctCurves = -2008000,
         OST_DuctAccessory = -2008016,
+        OST_DuctFitting = -2008010,
         OST_FlexDuctCurves = -2008020,
         OST_DuctSystem = -2008015,
         OST_PipeCurves = -2008044,
@@ -88,7 +89,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Document
+    public partial class Document
     {
         private readonly Dictionary<int, Element> elements = new Dictionary<int, Element>();
         internal readonly Dictionary<BuiltInCategory, Category> categories = new Dictionary<BuiltInCategory, Category>();
@@ -99,6 +100,7 @@ namespace Autodesk.Revit.DB
             Application = application;
             IsFamilyDocument = isFamilyDocument;
             ParameterBindings = new BindingMap(this);
+            InitializeFamily();
         }
 
         public Autodesk.Revit.ApplicationServices.Application Application { get; }
@@ -107,6 +109,8 @@ namespace Autodesk.Revit.DB
         public bool IsModifiable => OpenTransaction != null;
         internal Transaction OpenTransaction { get; set; }
         internal IEnumerable<Element> Elements => elements.Values;
+
+        partial void InitializeFamily();
 
         internal void Add(Element element)
         {
@@ -201,7 +205,6 @@ namespace Autodesk.Revit.DB
 
     public class Parameter
     {
-        private object value;
 
         internal Parameter(Element element, Definition definition)
         {
@@ -216,10 +219,12 @@ namespace Autodesk.Revit.DB
         public Guid GUID => IsShared ? ((ExternalDefinition)Definition).GUID : throw new Autodesk.Revit.Exceptions.InvalidOperationException("The parameter is not shared.");
         public bool IsReadOnly => false;
 
-        public double AsDouble() => value is double d ? d : 0;
-        public int AsInteger() => value is int i ? i : 0;
-        public string AsString() => value as string;
-        public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
+        internal object Value { get; set; }
+
+        public double AsDouble() => Value is double d ? d : 0;
+        public int AsInteger() => Value is int i ? i : 0;
+        public string AsString() => Value as string;
+        public ElementId AsElementId() => Value as ElementId ?? ElementId.InvalidElementId;
 
         public bool Set(double newValue) => SetValue(StorageType.Double, newValue);
         public bool Set(int newValue) => SetValue(StorageType.Integer, newValue);
@@ -231,7 +236,7 @@ namespace Autodesk.Revit.DB
             Element.Document.CheckModifiable();
             if (type != StorageType)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The parameter's storage type is " + StorageType + ".");
-            value = newValue;
+            Value = newValue;
             return true;
         }
     }

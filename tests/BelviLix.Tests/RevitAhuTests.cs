@@ -1,0 +1,216 @@
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.UI;
+using BelviLix.Plugins.Models;
+using BelviLix.Plugins.Models.AHU;
+using BelviLix.Plugins.Revit.BL;
+using Welvidor.RevitCommonUtils;
+using Xunit;
+using Application = Autodesk.Revit.ApplicationServices.Application;
+
+namespace BelviLix.Tests
+{
+    /// <summary> A unit and its component created by CPluginAhuCreator and placed on a stand-in document, its duct connectors meeting ducts. </summary>
+    public class RevitAhuTests
+    {
+        private readonly Application app = new Application("2020");
+        private readonly UIDocument uiDoc;
+        private Level level;
+        private readonly CustomerData customerData = new CustomerData { Customer = "Obrevel", ApplicationName = "BelviLix test" };
+        private readonly string xml;
+        private readonly List<FamilySymbol> symbols;
+        private readonly Dictionary<string, Duct> ducts = new Dictionary<string, Duct>();
+
+        public RevitAhuTests()
+        {
+            var document = app.NewProjectDocument(string.Empty);
+            uiDoc = new UIDocument(document);
+            Modify(() =>
+            {
+                level = Level.Create(document, 0);
+                uiDoc.ActiveView = ViewPlan.Create(document, ElementId.InvalidElementId, level.Id);
+                var pressureDrop = CParamDefs.instance(app).definition(CSharedParamId.CEleFlowPressureDrop);
+                pressureDrop.parameterBindings.Add(new CParameterBinding(BuiltInCategory.OST_DuctCurves, true));
+                pressureDrop.bindToCategory(document, BuiltInCategory.OST_DuctCurves);
+            });
+
+            xml = XmlSerializeUtils.SerializeObject(NewAhu(), BelviLixAhu.GetKnownTypes().ToArray());
+            symbols = new CPluginAhuCreator(app, document, "FamilyTemplates", xml).CreateFamilies();
+        }
+
+        private void Modify(System.Action change)
+        {
+            var transaction = new Transaction(uiDoc.Document, "Test");
+            transaction.Start();
+            change();
+            transaction.Commit();
+        }
+
+        private static BelviLixAhu NewAhu()
+        {
+            var ahu = new BelviLixAhu { ID = "AHU1", Name = "Unit 1", ProductCode = "OBR-10", Width = 1200, Length = 3000, Height = 1500 };
+            ahu.Connections.Add(Connection("SUPPLY", 0, 1000, 200));
+            ahu.Connections.Add(Connection("EXTRACT", 3000, 900, 150));
+            ahu.CalculateDpMinMaxLimits();
+
+            var component = new BelviLixAhuComponent { ID = "C1", Name = "Silencer", ProductCode = "SIL-1", IsComponent = true, InstallationHeight_mm = 450 };
+            component.Properties.Add(new ModelProperty { ID = "Att", Description = "Attenuation", Value = "25", Unit = "dB", Visibility = "true" });
+            component.Properties.Add(new ModelProperty { ID = "Mass", Description = "Mass", Value = "40", Unit = "kg", Visibility = "false" });
+            component.Connections.Add(Connection("SUPPLY", 0, 1000, 20));
+            component.Connections[0].Properties.ForEach(p => p.Visibility = "true");
+            component.Documents.Add(new DocumentProperty { Description = "Data sheet", Type = "pdf", Content = "sil-1.pdf" });
+            ahu.Childs.Add(component);
+            return ahu;
+        }
+
+        private static AhuConnection Connection(string systemTypeID, double y, double qv, double dp)
+        {
+            var connection = AhuModelTests.Duct(systemTypeID, qv, dp);
+            connection.PositionInMainPartCS = new ConnectionPosition { X = 600, Y = y, Z = 750 };
+            return connection;
+        }
+
+        private FamilyInstance Place(FamilySymbol symbol, XYZ point)
+        {
+            uiDoc.Selection.QueuePoint(point);
+            return (FamilyInstance)new CInstanceCreator(app, uiDoc, symbol).placeInstances(true).Single();
+        }
+
+        /// <summary> Places the unit and meets each duct connector with a duct of the given flow and pressure drop. </summary>
+        private BelviLixAhu PlaceAhuWithDucts(double supplyFlow, double supplyDrop, double extractFlow, double extractDrop)
+        {
+            var ahu = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(xml, BelviLixAhu.GetKnownTypes().ToArray());
+            ahu.Instance = Place(symbols[0], new XYZ(10, 20, 0));
+            ahu.AddRevitCommandData(uiDoc, app);
+            var values = new Dictionary<DuctSystemType, double[]> { { DuctSystemType.SupplyAir, new[] { supplyFlow, supplyDrop } }, { DuctSystemType.ReturnAir, new[] { extractFlow, extractDrop } } };
+            Modify(() =>
+            {
+                foreach (Connector connector in ahu.Instance.MEPModel.ConnectorManager.Connectors)
+                {
+                    var duct = Duct.Create(uiDoc.Document, ElementId.InvalidElementId, ElementId.InvalidElementId, level.Id, connector.Origin, connector.Origin + new XYZ(0, 0, 10));
+                    var ductParams = new CElementParameters(duct);
+                    ductParams.setValue(BuiltInParameter.RBS_DUCT_FLOW_PARAM, values[connector.DuctSystemType][0], DisplayUnitType.DUT_LITERS_PER_SECOND);
+                    ductParams.setValue("Flow Pressure Drop", values[connector.DuctSystemType][1], DisplayUnitType.DUT_PASCALS);
+                    var start = duct.ConnectorManager.Connectors.First();
+                    var ductConnectors = new ConnectorSet();
+                    ductConnectors.Insert(start);
+                    uiDoc.Document.Create.NewMechanicalSystem(null, ductConnectors, connector.DuctSystemType);
+                    start.ConnectTo(connector);
+                    ducts[ConnectionDescription.GetDescription(connector.DuctSystemType == DuctSystemType.SupplyAir ? "SUPPLY" : "EXTRACT")] = duct;
+                }
+            });
+            return ahu;
+        }
+
+        [Fact]
+        public void UnitWithDuctsIsConnectedAndCalculatedButPlugsAreNoDucts()
+        {
+            var ahu = PlaceAhuWithDucts(1000, 200, 900, 150);
+            Assert.True(ahu.IsConnectedToDucts());
+            Assert.True(ahu.IsCalculated());
+
+            var plugged = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(xml, BelviLixAhu.GetKnownTypes().ToArray());
+            plugged.Instance = Place(symbols[0], new XYZ(50, 20, 0));
+            var connector = plugged.Instance.MEPModel.ConnectorManager.Connectors.First();
+            var plug = new Plug(uiDoc);
+            Assert.True(plug.CreatePlug(connector, new XYZ(600, 0, 750), level));
+            Assert.True(connector.IsConnected);
+            Assert.False(plugged.IsConnectedToDucts());
+
+            plug.DeletePlug(connector);
+            Assert.False(plug.IsPlugged(connector));
+        }
+
+        [Fact]
+        public void UnitWithoutDuctPressureDropsIsNotCalculated()
+        {
+            Assert.False(PlaceAhuWithDucts(1000, 0, 900, 150).IsCalculated());
+        }
+
+        [Fact]
+        public void ValidateComparesTheUnitWithItsDucts()
+        {
+            Assert.Empty(PlaceAhuWithDucts(1030, 205, 880, 145).Validate(customerData, true));
+
+            var warnings = PlaceAhuWithDucts(1100, 200, 900, 180).Validate(customerData, true);
+            Assert.Equal(2, warnings.Count);
+            Assert.Contains("Supply air: airflow", warnings[0]);
+            Assert.Contains("Extract air: pressure drop", warnings[1]);
+        }
+
+        [Fact]
+        public void CopiedConnectionSystemsComeFromTheOriginalUnitsConnectors()
+        {
+            var original = PlaceAhuWithDucts(1000, 200, 900, 150);
+            var updated = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(xml, BelviLixAhu.GetKnownTypes().ToArray());
+
+            Assert.True(updated.CopyConnectionSystems(original));
+
+            Assert.Equal(ducts["Supply air"].MEPSystem.UniqueId, updated.Connections[0].SystemID);
+            Assert.Equal(ducts["Extract air"].MEPSystem.UniqueId, updated.Connections[1].SystemID);
+            Assert.Equal(updated.Connections[0].SystemID, updated.Childs[0].Connections[0].SystemID);
+            Assert.Equal(updated.Connections.Select(c => c.SystemID), BelviLixMgr.GetBelviLixSystems(uiDoc, original.Instance).Select(s => s.ID));
+        }
+
+        [Fact]
+        public void ComponentParametersTakeElevationVisiblePropertiesAndDocuments()
+        {
+            var ahu = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(xml, BelviLixAhu.GetKnownTypes().ToArray());
+            var component = (BelviLixAhuComponent)ahu.Childs[0];
+            component.AddRevitCommandData(uiDoc, app);
+            var instance = Place(symbols[1], new XYZ(0, 0, 0));
+
+            component.SetDuctComponentParameters(instance, component);
+
+            double elevation = 0;
+            Assert.True(new CElementParameters(instance).tryGetValue(BuiltInParameter.INSTANCE_ELEVATION_PARAM, ref elevation, DisplayUnitType.DUT_MILLIMETERS));
+            Assert.Equal(450, elevation, 6);
+            Assert.Equal("25 dB", instance.LookupParameter("Attenuation").AsString());
+            Assert.Null(instance.LookupParameter("Mass").AsString());
+            Assert.Equal(1000 / 28.316846592, instance.LookupParameter("Supply air Flow").AsDouble(), 9);
+            Assert.Contains("Data sheet|pdf|sil-1.pdf", instance.LookupParameter(CPluginAhuCreator.DocumentsParameter).AsString());
+        }
+
+        [Fact]
+        public void DuctworkAirflowsAndPressureDropsAreReadFromThePickedDucts()
+        {
+            var ahu = PlaceAhuWithDucts(1000, 200, 900, 150);
+            var pluginAhu = new PluginAhu();
+            uiDoc.Selection.QueuePick(ducts["Supply air"], ducts["Extract air"], ahu.Instance);
+
+            BelviLixMgr.GetAirFlowsAndPressureDrops(uiDoc, "Select ductworks", pluginAhu, false);
+
+            Assert.Equal(1000, pluginAhu.Properties.GetPropertyValue<double>("AirFlowSupply_ls"), 6);
+            Assert.Equal(200, pluginAhu.Properties.GetPropertyValue<double>("PressureDropSupply_Pa"), 6);
+            Assert.Equal(900, pluginAhu.Properties.GetPropertyValue<double>("AirFlowExtract_ls"), 6);
+            Assert.Equal(150, pluginAhu.Properties.GetPropertyValue<double>("PressureDropExtract_Pa"), 6);
+
+            var cancelled = new PluginAhu();
+            BelviLixMgr.GetAirFlowsAndPressureDrops(uiDoc, "Select ductworks", cancelled, false);
+            Assert.Empty(cancelled.Properties);
+        }
+
+        [Fact]
+        public void SelectedUnitIsReadBackWithItsComponentsInstances()
+        {
+            var ahu = PlaceAhuWithDucts(1000, 200, 900, 150);
+            var componentInstance = Place(symbols[1], new XYZ(0, 0, 0));
+            ((BelviLixAhuComponent)ahu.Childs[0]).ComponentId = componentInstance.Id;
+            ahu.SetComponentIds();
+
+            uiDoc.Selection.QueuePick(componentInstance, ahu.Instance);
+            var selected = BelviLixMgr.SelectBelviLixAhuOrComponent(app, uiDoc, "Select unit", true, customerData, false, false);
+
+            var unit = Assert.IsType<BelviLixAhu>(Assert.Single(selected));
+            Assert.Same(ahu.Instance, unit.Instance);
+            Assert.Equal("OBR-10", unit.ProductCode);
+            Assert.Same(customerData, unit.CustomerData);
+            Assert.Same(componentInstance, ((BelviLixAhuComponent)unit.Childs[0]).Instance);
+            Assert.Equal("2020", unit.GetPlatformVersion());
+
+            Assert.Null(BelviLixMgr.SelectBelviLixAhuOrComponent(app, uiDoc, "Select unit", true, customerData, false, false));
+        }
+    }
+}
