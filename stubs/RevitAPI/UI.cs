@@ -1,5 +1,6 @@
 // Stand-in for Autodesk Revit's API (RevitAPIUI): the user's documents and selection, the ribbon and external
-// commands. Selection returns what a caller queued as "picked"; the ribbon records its panels and buttons.
+// commands. Selection returns what a caller queued as "picked"; the ribbon records its panels and buttons. Button
+// images are held as objects so that the ribbon loads where WPF is missing (Mono).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -184,7 +185,8 @@ namespace Autodesk.Revit.UI
         public string Name { get; }
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
-        public ImageSource ToolTipImage { get; set; }
+        private object toolTipImage;
+        public ImageSource ToolTipImage { get => (ImageSource)toolTipImage; set => toolTipImage = value; }
     }
 
     public class PushButtonData : RibbonItemData
@@ -199,8 +201,10 @@ namespace Autodesk.Revit.UI
         public string Text { get; set; }
         public string AssemblyName { get; set; }
         public string ClassName { get; set; }
-        public ImageSource Image { get; set; }
-        public ImageSource LargeImage { get; set; }
+        private object image;
+        public ImageSource Image { get => (ImageSource)image; set => image = value; }
+        private object largeImage;
+        public ImageSource LargeImage { get => (ImageSource)largeImage; set => largeImage = value; }
     }
 
     public abstract class RibbonItem
@@ -217,7 +221,8 @@ namespace Autodesk.Revit.UI
         public bool Enabled { get; set; }
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
-        public ImageSource ToolTipImage { get; set; }
+        private object toolTipImage;
+        public ImageSource ToolTipImage { get => (ImageSource)toolTipImage; set => toolTipImage = value; }
     }
 
     public class PushButton : RibbonItem
@@ -235,8 +240,10 @@ namespace Autodesk.Revit.UI
 
         public string AssemblyName { get; }
         public string ClassName { get; }
-        public ImageSource Image { get; set; }
-        public ImageSource LargeImage { get; set; }
+        private object image;
+        public ImageSource Image { get => (ImageSource)image; set => image = value; }
+        private object largeImage;
+        public ImageSource LargeImage { get => (ImageSource)largeImage; set => largeImage = value; }
     }
 
     public class SplitButton : RibbonItem

@@ -296,14 +296,14 @@ namespace BelviLix.Plugins.Revit
                 {
                     var selectedBelviLixAhu = FindPairBySystemType(originalAhu, projectOut.Ahus);
 
-                    if (selectedBelviLixAhu.UpdateAction == UpdateActions.Replace)
+                    if (selectedBelviLixAhu.UpdateAction == UpdateActions.REPLACE)
                     {
                         originalAhu.Replace(selectedBelviLixAhu);
                     }
 
                     originalAhu.RemoveChildren(uiDoc, app, true);
 
-                    if (projectOut.Ahus[0].UpdateAction == UpdateActions.Install)
+                    if (projectOut.Ahus[0].UpdateAction == UpdateActions.CREATE)
                     {
                         originalAhu.Remove();
                     }
@@ -396,7 +396,7 @@ namespace BelviLix.Plugins.Revit
 
             newMagiAhu.Instance = (selectedAhu as BelviLixAhu).Instance as FamilyInstance;
 
-            if (selectedAhu.Childs.FindAll(component => component.UpdateAction == UpdateActions.Install).Count > 0 || newAhu.Childs.Count > selectedAhu.Childs.Count)
+            if (selectedAhu.Childs.FindAll(component => component.UpdateAction == UpdateActions.CREATE).Count > 0 || newAhu.Childs.Count > selectedAhu.Childs.Count)
             {
                 newAhu.Selected = true;
                 return true;
@@ -438,13 +438,13 @@ namespace BelviLix.Plugins.Revit
                         {
                             component.AddRevitCommandData(uiDoc, app);
 
-                            if (mode == InstallViewMode.Update && component.UpdateAction == UpdateActions.Install && component.Selected)
+                            if (mode == InstallViewMode.Update && component.UpdateAction == UpdateActions.CREATE && component.Selected)
                             {
                                 if (!InstallProduct(component))
                                     break;
                                 continue;
                             }
-                            else if (mode == InstallViewMode.Update && component.UpdateAction == UpdateActions.Keep)
+                            else if (mode == InstallViewMode.Update && component.UpdateAction == UpdateActions.REFRESH)
                             {
                                 magiAhu.Childs.Cast<BelviLixAhuComponent>().ToList().Where(c => c.ID == component.ID).ToList().ForEach(d => d.ComponentId = component.Instance.Id);
                                 component.SetDuctComponentParameters(component.Instance, component);
