@@ -21,11 +21,11 @@ namespace RevitHost
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             XElement addIn = XDocument.Load(Directory.GetFiles(folder, "*.addin").Single()).Root.Element("AddIn");
             Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, addIn.Element("Assembly").Value));
-            IExternalApplication plugin = (IExternalApplication)Activator.CreateInstance(assembly.GetType(addIn.Element("FullClassName").Value));
+            Console.WriteLine("Loading " + addIn.Element("Name").Value + ": " + addIn.Element("FullClassName").Value);
             UIControlledApplication session = new UIControlledApplication();
-            Console.WriteLine("Loaded " + addIn.Element("Name").Value + ": " + plugin.GetType().FullName);
             try
             {
+                IExternalApplication plugin = (IExternalApplication)Activator.CreateInstance(assembly.GetType(addIn.Element("FullClassName").Value));
                 Console.WriteLine("OnStartup: " + plugin.OnStartup(session));
                 foreach (RibbonPanel panel in session.GetRibbonPanels(Tab.AddIns))
                 {
