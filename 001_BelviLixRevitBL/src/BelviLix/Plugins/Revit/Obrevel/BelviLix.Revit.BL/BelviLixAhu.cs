@@ -24,7 +24,7 @@ namespace BelviLix.Plugins.Models.AHU
     /// <summary>
     ///   the part type of the customer's units
     /// </summary>
-    public new void InitializeProperties()
+    public void InitializeProperties()
     {
       MagiPartType = CustomerData.Customer;
     }
