@@ -119,8 +119,12 @@ namespace BelviLix.Plugins.Revit.BL
 
     internal static void addDuctConnector(Document familyDoc, XYZ origin, DuctSystemType systemType)
     {
-      ReferencePlane plane = familyDoc.FamilyCreate.NewReferencePlane(origin, origin + XYZ.BasisX, XYZ.BasisZ, familyDoc.ActiveView);
-      ConnectorElement.CreateDuctConnector(familyDoc, systemType, ConnectorProfileType.Rectangular, plane.GetReference());
+      ConnectorElement.CreateDuctConnector(familyDoc, systemType, ConnectorProfileType.Rectangular, connectorReference(familyDoc, origin));
+    }
+
+    private static Reference connectorReference(Document familyDoc, XYZ origin)
+    {
+      return familyDoc.FamilyCreate.NewReferencePlane(origin, origin + XYZ.BasisX, XYZ.BasisZ, familyDoc.ActiveView).GetReference();
     }
 
     private FamilySymbol createFamily(PluginAhu part, string xmlData, BuiltInCategory category)
@@ -148,9 +152,8 @@ namespace BelviLix.Plugins.Revit.BL
           }
           else
           {
-            ReferencePlane plane = familyDoc.FamilyCreate.NewReferencePlane(origin, origin + XYZ.BasisX, XYZ.BasisZ, familyDoc.ActiveView);
             bool inlet = connection.SystemType == SYSTEM_TYPE.HEATING_INLET || connection.SystemType == SYSTEM_TYPE.COOLING_INLET;
-            ConnectorElement.CreatePipeConnector(familyDoc, inlet ? PipeSystemType.SupplyHydronic : PipeSystemType.ReturnHydronic, plane.GetReference());
+            ConnectorElement.CreatePipeConnector(familyDoc, inlet ? PipeSystemType.SupplyHydronic : PipeSystemType.ReturnHydronic, connectorReference(familyDoc, origin));
           }
         }
       });
