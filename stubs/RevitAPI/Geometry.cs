@@ -1,5 +1,7 @@
-// Stand-in for Autodesk Revit's API: points, transforms and locations (no geometry engine).
+// Stand-in for Autodesk Revit's API: points, transforms, curves, planes and locations (no geometry engine).
 using System;
+using System.Collections;
+using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
 {
@@ -63,7 +65,11 @@ namespace Autodesk.Revit.DB
             new XYZ(p.X * Math.Cos(angle) - p.Y * Math.Sin(angle), p.X * Math.Sin(angle) + p.Y * Math.Cos(angle), p.Z);
     }
 
-    public class Line
+    public abstract class Curve
+    {
+    }
+
+    public class Line : Curve
     {
         private Line(XYZ start, XYZ end)
         {
@@ -75,6 +81,42 @@ namespace Autodesk.Revit.DB
         public XYZ End { get; }
 
         public static Line CreateBound(XYZ start, XYZ end) => new Line(start, end);
+    }
+
+    /// <summary> A closed loop of curves. </summary>
+    public class CurveArray : IEnumerable<Curve>
+    {
+        private readonly List<Curve> curves = new List<Curve>();
+
+        public void Append(Curve curve) => curves.Add(curve);
+
+        public IEnumerator<Curve> GetEnumerator() => curves.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary> The loops of a profile. </summary>
+    public class CurveArrArray : IEnumerable<CurveArray>
+    {
+        private readonly List<CurveArray> loops = new List<CurveArray>();
+
+        public void Append(CurveArray curveArray) => loops.Add(curveArray);
+
+        public IEnumerator<CurveArray> GetEnumerator() => loops.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class Plane
+    {
+        private Plane(XYZ normal, XYZ origin)
+        {
+            Normal = normal;
+            Origin = origin;
+        }
+
+        public XYZ Normal { get; }
+        public XYZ Origin { get; }
+
+        public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane(normal, origin);
     }
 
     public class LocationPoint : Location

@@ -55,13 +55,14 @@ namespace BelviLix.Tests
             ahu.Connections.Add(Connection("EXTRACT", 3000, 900, 150));
             ahu.CalculateDpMinMaxLimits();
 
-            var component = new BelviLixAhuComponent { ID = "C1", Name = "Silencer", ProductCode = "SIL-1", IsComponent = true, InstallationHeight_mm = 450 };
+            var component = new BelviLixAhuComponent { ID = "C1", Name = "Silencer", ProductCode = "SIL-1", IsComponent = true, Selected = true, InstallationHeight_mm = 450 };
             component.Properties.Add(new ModelProperty { ID = "Att", Description = "Attenuation", Value = "25", Unit = "dB", Visibility = "true" });
             component.Properties.Add(new ModelProperty { ID = "Mass", Description = "Mass", Value = "40", Unit = "kg", Visibility = "false" });
             component.Connections.Add(Connection("SUPPLY", 0, 1000, 20));
             component.Connections[0].Properties.ForEach(p => p.Visibility = "true");
             component.Documents.Add(new DocumentProperty { Description = "Data sheet", Type = "pdf", Content = "sil-1.pdf" });
             ahu.Childs.Add(component);
+            ahu.Childs.Add(new BelviLixAhuComponent { ID = "C2", Name = "Filter", ProductCode = "FIL-1", IsComponent = true });
             return ahu;
         }
 
@@ -155,15 +156,32 @@ namespace BelviLix.Tests
         }
 
         [Fact]
-        public void ComponentParametersTakeElevationVisiblePropertiesAndDocuments()
+        public void FamiliesAreMadeForTheUnitAndItsSelectedComponentsEachWithASolidBox()
+        {
+            Assert.Equal(new[] { "OBR-10", "SIL-1" }, symbols.Select(s => s.Name));
+
+            var extrusion = (Extrusion)Assert.Single(new FilteredElementCollector(uiDoc.Document.EditFamily(symbols[0].Family)).OfClass(typeof(Extrusion)));
+            Assert.True(extrusion.IsSolid);
+            Assert.Equal(1500 / 304.8, extrusion.EndOffset, 9);
+            var corners = extrusion.Sketch.Profile.Single().Cast<Line>().Select(line => line.Start).ToList();
+            Assert.Equal(new double[] { 0, 1200, 1200, 0 }, corners.Select(c => System.Math.Round(c.X * 304.8, 6)));
+            Assert.Equal(new double[] { 0, 0, 3000, 3000 }, corners.Select(c => System.Math.Round(c.Y * 304.8, 6)));
+        }
+
+        [Fact]
+        public void InstalledComponentTakesElevationVisiblePropertiesAndDocuments()
         {
             var ahu = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(xml, BelviLixAhu.GetKnownTypes().ToArray());
             var component = (BelviLixAhuComponent)ahu.Childs[0];
             component.AddRevitCommandData(uiDoc, app);
-            var instance = Place(symbols[1], new XYZ(0, 0, 0));
+            Assert.False(component.Install());
 
-            component.SetDuctComponentParameters(instance, component);
+            component.ElementSymbol = symbols[1];
+            uiDoc.Selection.QueuePoint(XYZ.Zero);
+            Assert.True(component.Install());
 
+            var instance = component.Instance;
+            Assert.Equal(instance.Id, component.ComponentId);
             double elevation = 0;
             Assert.True(new CElementParameters(instance).tryGetValue(BuiltInParameter.INSTANCE_ELEVATION_PARAM, ref elevation, DisplayUnitType.DUT_MILLIMETERS));
             Assert.Equal(450, elevation, 6);
@@ -199,6 +217,7 @@ namespace BelviLix.Tests
             var componentInstance = Place(symbols[1], new XYZ(0, 0, 0));
             ((BelviLixAhuComponent)ahu.Childs[0]).ComponentId = componentInstance.Id;
             ahu.SetComponentIds();
+            Modify(() => new CElementParameters(ahu.Instance).setValue(BuiltInParameter.INSTANCE_ELEVATION_PARAM, 2500, DisplayUnitType.DUT_MILLIMETERS));
 
             uiDoc.Selection.QueuePick(componentInstance, ahu.Instance);
             var selected = BelviLixMgr.SelectBelviLixAhuOrComponent(app, uiDoc, "Select unit", true, customerData, false, false);
@@ -206,6 +225,7 @@ namespace BelviLix.Tests
             var unit = Assert.IsType<BelviLixAhu>(Assert.Single(selected));
             Assert.Same(ahu.Instance, unit.Instance);
             Assert.Equal("OBR-10", unit.ProductCode);
+            Assert.Equal(2500, unit.InstallationHeight_mm);
             Assert.Same(customerData, unit.CustomerData);
             Assert.Same(componentInstance, ((BelviLixAhuComponent)unit.Childs[0]).Instance);
             Assert.Equal("2020", unit.GetPlatformVersion());

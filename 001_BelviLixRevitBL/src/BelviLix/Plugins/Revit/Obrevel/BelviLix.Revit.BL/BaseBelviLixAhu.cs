@@ -876,7 +876,7 @@ namespace BelviLix.Plugins.Models.AHU
       return new XYZ((temporal.X * FeetToMillimeters), (temporal.Y * FeetToMillimeters), (temporal.Z * FeetToMillimeters));
     }
 
-    private void SetSystems(Element element, BaseBelviLixAhu ahuOrComponent)
+    protected void SetSystems(Element element, BaseBelviLixAhu ahuOrComponent)
     {
       if (UpdateAction != UpdateActions.REFRESH) //When updating or creating
       {

@@ -76,5 +76,23 @@ namespace BelviLix.Plugins.Models.AHU
   {
     [System.Xml.Serialization.XmlIgnore]
     public ElementId ComponentId { get; set; }
+
+    /// <summary>
+    ///   the user places the component's family symbol, which the unit's install set; the instance takes its systems and parameters
+    /// </summary>
+    public override bool Install()
+    {
+      List<Element> instances = ElementSymbol == null ? new List<Element>() : new CInstanceCreator(RvtApp, UiDoc, ElementSymbol).placeInstances(true);
+      if (instances.Count == 0)
+      {
+        return false;
+      }
+
+      Instance = (FamilyInstance)instances[0];
+      ComponentId = Instance.Id;
+      SetSystems(Instance, this);
+      SetDuctComponentParameters(Instance, this);
+      return true;
+    }
   }
 }

@@ -55,6 +55,7 @@ namespace BelviLix.Plugins.Revit.BL
           }
         }
 
+        part.GetOffset();
         parts.Add(part);
       }
 

@@ -46,7 +46,7 @@ namespace BelviLix.Plugins.Revit.BL
       BelviLixAhu ahu = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(m_xmlData, knownTypes);
 
       List<FamilySymbol> symbols = new List<FamilySymbol> { createFamily(ahu, m_xmlData, BuiltInCategory.OST_MechanicalEquipment) };
-      foreach (BelviLixAhuComponent component in ahu.Childs.Cast<BelviLixAhuComponent>())
+      foreach (BelviLixAhuComponent component in ahu.Childs.Cast<BelviLixAhuComponent>().Where(c => c.Selected))
       {
         symbols.Add(createFamily(component, XmlSerializeUtils.SerializeObject(component, knownTypes), BuiltInCategory.OST_DuctAccessory));
       }
@@ -96,11 +96,13 @@ namespace BelviLix.Plugins.Revit.BL
     }
 
     /// <summary>
-    ///   creates a family with one type of the given name from the category's template and loads it into the project
+    ///   creates a family with one type of the given name from Revit's metric template (mechanical equipment for a unit, generic
+    ///   model for the rest) and loads it into the project
     /// </summary>
     internal static FamilySymbol loadFamily(Application app, Document doc, string templateFolder, string name, BuiltInCategory category, Action<Document> addContent)
     {
-      Document familyDoc = app.NewFamilyDocument(Path.Combine(templateFolder, category + ".rft"));
+      string template = category == BuiltInCategory.OST_MechanicalEquipment ? "Metric Mechanical Equipment.rft" : "Metric Generic Model.rft";
+      Document familyDoc = app.NewFamilyDocument(Path.Combine(templateFolder, template));
       using (Transaction transaction = new Transaction(familyDoc, "Create family"))
       {
         transaction.Start();
@@ -110,9 +112,11 @@ namespace BelviLix.Plugins.Revit.BL
         transaction.Commit();
       }
 
-      familyDoc.SaveAs(Path.Combine(Path.GetTempPath(), name + ".rfa"), new SaveAsOptions { OverwriteExistingFile = true });
+      string familyFile = Path.Combine(Path.GetTempPath(), name + ".rfa");
+      familyDoc.SaveAs(familyFile, new SaveAsOptions { OverwriteExistingFile = true });
       Family family = familyDoc.LoadFamily(doc, new FamilyLoadOption());
       familyDoc.Close(false);
+      File.Delete(familyFile);
 
       return family.GetFamilySymbolIds().Select(id => doc.GetElement(id)).OfType<FamilySymbol>().First(symbol => symbol.Name == name);
     }
@@ -127,10 +131,31 @@ namespace BelviLix.Plugins.Revit.BL
       return familyDoc.FamilyCreate.NewReferencePlane(origin, origin + XYZ.BasisX, XYZ.BasisZ, familyDoc.ActiveView).GetReference();
     }
 
+    /// <summary>
+    ///   the part's body: one solid box of its width, length and height from the family origin
+    /// </summary>
+    private static void addBody(Document familyDoc, PluginAhu part)
+    {
+      double width = part.Width * MillimetersToFeet;
+      double length = part.Length * MillimetersToFeet;
+      XYZ[] corners = { XYZ.Zero, new XYZ(width, 0, 0), new XYZ(width, length, 0), new XYZ(0, length, 0) };
+      CurveArray rectangle = new CurveArray();
+      for (int i = 0; i < corners.Length; i++)
+      {
+        rectangle.Append(Line.CreateBound(corners[i], corners[(i + 1) % corners.Length]));
+      }
+
+      CurveArrArray profile = new CurveArrArray();
+      profile.Append(rectangle);
+      SketchPlane sketchPlane = SketchPlane.Create(familyDoc, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero));
+      familyDoc.FamilyCreate.NewExtrusion(true, profile, sketchPlane, part.Height * MillimetersToFeet);
+    }
+
     private FamilySymbol createFamily(PluginAhu part, string xmlData, BuiltInCategory category)
     {
       return loadFamily(m_app, m_doc, m_templateFolder, part.ProductCode, category, familyDoc =>
       {
+        addBody(familyDoc, part);
         FamilyManager manager = familyDoc.FamilyManager;
         manager.Set(manager.AddParameter(XmlDataParameter, BuiltInParameterGroup.PG_DATA, ParameterType.Text, false), xmlData);
         foreach (string name in new[] { ComponentIdsParameter, RelatedAhuIdParameter, DocumentsParameter })
