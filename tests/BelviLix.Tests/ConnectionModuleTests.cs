@@ -13,7 +13,7 @@ namespace BelviLix.Tests
 {
     public class ConnectionModuleTests
     {
-        private class ArgumentsModule : ObrevelCADConnectorModule
+        internal class ArgumentsModule : ObrevelCADConnectorModule
         {
             public ArgumentsModule(bool revit) : base("ObrevelCAD", new List<Type>(), revit) { }
 
@@ -48,6 +48,17 @@ namespace BelviLix.Tests
             Assert.Equal("acadplugin", arguments[0]);
             Assert.Equal(new[] { "operation_type=open", "product_code=OBR-10", "supply_airflow=", "supply_pressure_drop=", "extract_airflow=", "extract_pressure_drop=",
                                  "xml_file=result.xml", "project_file=C:\\projects\\p.obr", "ahu_id=AHU1" }, arguments.Skip(2));
+        }
+
+        [Fact]
+        public void Win32ApplicationPassesTheArgumentsAsOneWithTheirSpaces()
+        {
+            var script = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".sh");
+            System.IO.File.WriteAllText(script, "#!/bin/sh\nexit $#\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
+
+            Assert.Equal(1, new Win32Application(script).Run("revitplugin|xml_file=/tmp/BelviLix Obrevel/result.xml"));
+            System.IO.File.Delete(script);
         }
 
         private class InputModule : ShuntDIMSwConnectionModule

@@ -3,6 +3,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
+using BelviLix.Plugins.ConnectionModule;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Revit.BL;
@@ -135,10 +136,17 @@ namespace BelviLix.Tests
         {
             Assert.Empty(PlaceAhuWithDucts(1030, 205, 880, 145).Validate(customerData, true));
 
-            var warnings = PlaceAhuWithDucts(1100, 200, 900, 180).Validate(customerData, true);
+            var validated = PlaceAhuWithDucts(1100, 200, 900, 180);
+            var warnings = validated.Validate(customerData, true);
             Assert.Equal(2, warnings.Count);
             Assert.Contains("Supply air: airflow", warnings[0]);
             Assert.Contains("Extract air: pressure drop", warnings[1]);
+
+            BelviLixMgr.SetAirFlowsAndPressureDropsFromConnections(validated);
+            var project = new AhuProject();
+            project.Ahus.Add(validated);
+            Assert.Contains("|supply_airflow=1100|supply_pressure_drop=200|extract_airflow=900|extract_pressure_drop=180|",
+                            new ConnectionModuleTests.ArgumentsModule(true).Arguments(project, ConnectionMode.OPEN_AHUS));
         }
 
         [Fact]

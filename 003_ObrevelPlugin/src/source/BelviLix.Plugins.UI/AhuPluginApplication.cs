@@ -27,7 +27,7 @@ namespace BelviLix.Plugins
         protected abstract bool MapComponentsToAhu(PluginAhu selectedAhu, PluginAhu newAhu);
 
         /// <summary>
-        /// Lets the user pick a dimensioning program's XML file and reads its project.
+        /// Lets the user pick a dimensioning program's XML file and reads its project, with the units' pressure drop limits.
         /// </summary>
         public virtual AhuProject CommandImportAhu(CustomerData customerData, List<Type> knownTypes)
         {
@@ -37,7 +37,9 @@ namespace BelviLix.Plugins
                 return null;
             }
 
-            return AhuProject.ConvertXmlToProject(dialog.FileName, null, knownTypes, customerData);
+            AhuProject project = AhuProject.ConvertXmlToProject(dialog.FileName, null, knownTypes, customerData);
+            project?.Ahus.ForEach(ahu => ahu.CalculateDpMinMaxLimits());
+            return project;
         }
 
         /// <summary>

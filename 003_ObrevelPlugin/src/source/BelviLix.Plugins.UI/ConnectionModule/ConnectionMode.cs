@@ -24,12 +24,12 @@ namespace BelviLix.Plugins.ConnectionModule
         }
 
         /// <summary>
-        /// Runs the program with the given command line.
+        /// Runs the program with the given string as its one argument (quoted: it may hold spaces).
         /// </summary>
         /// <returns>The program's exit code.</returns>
         public int Run(string arguments)
         {
-            using (Process process = Process.Start(new ProcessStartInfo(exeName, arguments) { UseShellExecute = false }))
+            using (Process process = Process.Start(new ProcessStartInfo(exeName, "\"" + arguments + "\"") { UseShellExecute = false }))
             {
                 process.WaitForExit();
                 return process.ExitCode;

@@ -8,6 +8,7 @@ using BelviLix.Plugins.ConnectionModule;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Obrevel.ConnectionModule;
+using BelviLix.Plugins.Revit.BL;
 using BelviLix.Plugins.ViewModels;
 
 namespace BelviLix.Plugins.Revit.UI
@@ -125,7 +126,13 @@ namespace BelviLix.Plugins.Revit.UI
         protected override bool Run(RevitAhuPluginApplication application, CustomerData customerData)
         {
             List<BaseBelviLixAhu> ahus = application.CommandValidateAhu(customerData);
-            return ahus != null && UpdateAhus(application, ahus, customerData);
+            if (ahus == null)
+            {
+                return false;
+            }
+
+            ahus.ForEach(BelviLixMgr.SetAirFlowsAndPressureDropsFromConnections);
+            return UpdateAhus(application, ahus, customerData);
         }
     }
 

@@ -18,6 +18,17 @@ namespace BelviLix.Plugins.Revit.BL
   public static class BelviLixMgr
   {
     /// <summary>
+    ///   the unit's property ids of each duct system's airflow and pressure drop, which the connection modules read
+    /// </summary>
+    private static readonly Dictionary<DuctSystemType, string[]> PropertyIds = new Dictionary<DuctSystemType, string[]>
+    {
+      { DuctSystemType.SupplyAir, new[] { "AirFlowSupply_ls", "PressureDropSupply_Pa" } },
+      { DuctSystemType.ReturnAir, new[] { "AirFlowExtract_ls", "PressureDropExtract_Pa" } },
+      { DuctSystemType.OtherAir, new[] { null, "PressureDropOutdoor_Pa" } },
+      { DuctSystemType.ExhaustAir, new[] { null, "PressureDropExhaust_Pa" } }
+    };
+
+    /// <summary>
     ///   the user picks BelviLix units, or units and components; they are read back from the XML stored on their families
     /// </summary>
     /// <returns>the picked parts with their instances, children's instances, customer data and command data; null when cancelled</returns>
@@ -78,18 +89,10 @@ namespace BelviLix.Plugins.Revit.BL
         return;
       }
 
-      Dictionary<DuctSystemType, string[]> propertyIds = new Dictionary<DuctSystemType, string[]>
-      {
-        { DuctSystemType.SupplyAir, new[] { "AirFlowSupply_ls", "PressureDropSupply_Pa" } },
-        { DuctSystemType.ReturnAir, new[] { "AirFlowExtract_ls", "PressureDropExtract_Pa" } },
-        { DuctSystemType.OtherAir, new[] { null, "PressureDropOutdoor_Pa" } },
-        { DuctSystemType.ExhaustAir, new[] { null, "PressureDropExhaust_Pa" } }
-      };
-
       foreach (MEPCurve duct in references.Select(r => uiDoc.Document.GetElement(r)).OfType<MEPCurve>())
       {
         MechanicalSystem system = duct.MEPSystem as MechanicalSystem;
-        if (system == null || !propertyIds.ContainsKey(system.SystemType))
+        if (system == null || !PropertyIds.ContainsKey(system.SystemType))
         {
           continue;
         }
@@ -97,7 +100,7 @@ namespace BelviLix.Plugins.Revit.BL
         CElementParameters ductParams = new CElementParameters(duct);
         double airflow = 0;
         double pressureDrop = 0;
-        string[] ids = propertyIds[system.SystemType];
+        string[] ids = PropertyIds[system.SystemType];
         if (ids[0] != null && ductParams.tryGetValue(BuiltInParameter.RBS_DUCT_FLOW_PARAM, ref airflow, DisplayUnitType.DUT_LITERS_PER_SECOND))
         {
           ahu.Properties.SetPropertyValue(ids[0], Math.Max(airflow, ahu.Properties.GetPropertyValue<double>(ids[0])));
@@ -107,6 +110,20 @@ namespace BelviLix.Plugins.Revit.BL
         {
           ahu.Properties.SetPropertyValue(ids[1], Math.Max(Math.Abs(pressureDrop), ahu.Properties.GetPropertyValue<double>(ids[1])));
         }
+      }
+    }
+
+    /// <summary>
+    ///   the airflows and pressure drops of the unit's supply and extract duct connections (those that validation read from
+    ///   the ducts) go to its properties
+    /// </summary>
+    public static void SetAirFlowsAndPressureDropsFromConnections(PluginAhu ahu)
+    {
+      foreach (AhuConnection connection in ahu.Connections.Where(c => c.ConnectionType == CONNECTION_TYPE.DUCT && (c.SystemTypeID == "SUPPLY" || c.SystemTypeID == "EXTRACT")))
+      {
+        string[] ids = PropertyIds[connection.SystemTypeID == "SUPPLY" ? DuctSystemType.SupplyAir : DuctSystemType.ReturnAir];
+        ahu.Properties.SetPropertyValue(ids[0], connection.Qv_ls);
+        ahu.Properties.SetPropertyValue(ids[1], connection.Dp_Pa);
       }
     }
 
