@@ -1,6 +1,5 @@
 // Stand-in for Autodesk Revit's API: parameter definitions, the shared parameter file and project parameter bindings.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -71,7 +70,7 @@ namespace Autodesk.Revit.DB
         public Guid GUID { get; set; }
     }
 
-    public class Definitions : IEnumerable<Definition>
+    public class Definitions
     {
         private readonly List<Definition> definitions = new List<Definition>();
 
@@ -85,9 +84,6 @@ namespace Autodesk.Revit.DB
             definitions.Add(definition);
             return definition;
         }
-
-        public IEnumerator<Definition> GetEnumerator() => definitions.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class DefinitionGroup
@@ -98,7 +94,7 @@ namespace Autodesk.Revit.DB
         public Definitions Definitions { get; } = new Definitions();
     }
 
-    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    public class DefinitionGroups
     {
         private readonly List<DefinitionGroup> groups = new List<DefinitionGroup>();
 
@@ -110,9 +106,6 @@ namespace Autodesk.Revit.DB
             groups.Add(group);
             return group;
         }
-
-        public IEnumerator<DefinitionGroup> GetEnumerator() => groups.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary> The shared parameter file, held in memory. </summary>
@@ -121,12 +114,11 @@ namespace Autodesk.Revit.DB
         public DefinitionGroups Groups { get; } = new DefinitionGroups();
     }
 
-    public class CategorySet : IEnumerable<Category>
+    public class CategorySet
     {
         private readonly List<Category> categories = new List<Category>();
 
         public int Size => categories.Count;
-        public bool IsEmpty => categories.Count == 0;
 
         public bool Insert(Category category)
         {
@@ -137,9 +129,6 @@ namespace Autodesk.Revit.DB
         }
 
         public bool Contains(Category category) => categories.Exists(c => c.Id == category.Id);
-
-        public IEnumerator<Category> GetEnumerator() => categories.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public abstract class Binding
@@ -171,8 +160,6 @@ namespace Autodesk.Revit.DB
         private readonly Dictionary<Definition, BuiltInParameterGroup> groups = new Dictionary<Definition, BuiltInParameterGroup>();
 
         internal BindingMap(Document document) { this.document = document; }
-
-        public int Size => bindings.Count;
 
         public Binding this[Definition definition] => bindings.ContainsKey(definition) ? bindings[definition] : null;
 

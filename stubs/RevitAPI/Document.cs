@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         OST_DuctFitting = -2008010,
         OST_FlexDuctCurves = -2008020,
         OST_DuctSystem = -2008015,
-        OST_PipeCurves = -2008044,
         OST_PipingSystem = -2008043
     }
 
@@ -31,25 +30,20 @@ namespace Autodesk.Revit.DB
     public enum BuiltInParameterGroup
     {
         INVALID = -1,
-        PG_DATA = -5000100,
-        PG_MECHANICAL_AIRFLOW = -5000106
+        PG_DATA = -5000100
     }
 
     public enum ViewType
     {
-        Undefined,
         FloorPlan,
         Elevation,
         Section,
-        ThreeD,
         ProjectBrowser
     }
 
     public enum TransactionStatus
     {
-        Uninitialized,
         Started,
-        RolledBack,
         Committed
     }
 
@@ -222,14 +216,10 @@ namespace Autodesk.Revit.DB
         internal object Value { get; set; }
 
         public double AsDouble() => Value is double d ? d : 0;
-        public int AsInteger() => Value is int i ? i : 0;
         public string AsString() => Value as string;
-        public ElementId AsElementId() => Value as ElementId ?? ElementId.InvalidElementId;
 
         public bool Set(double newValue) => SetValue(StorageType.Double, newValue);
-        public bool Set(int newValue) => SetValue(StorageType.Integer, newValue);
         public bool Set(string newValue) => SetValue(StorageType.String, newValue);
-        public bool Set(ElementId newValue) => SetValue(StorageType.ElementId, newValue);
 
         private bool SetValue(StorageType type, object newValue)
         {
@@ -252,17 +242,12 @@ namespace Autodesk.Revit.DB
 
     public class Level : Element
     {
-        private Level(Document document, double elevation) : base(document, BuiltInCategory.OST_Levels)
-        {
-            Elevation = elevation;
-        }
-
-        public double Elevation { get; }
+        private Level(Document document) : base(document, BuiltInCategory.OST_Levels) { }
 
         public static Level Create(Document document, double elevation)
         {
             document.CheckModifiable();
-            return new Level(document, elevation);
+            return new Level(document);
         }
     }
 
@@ -280,8 +265,6 @@ namespace Autodesk.Revit.DB
         }
 
         public string Name { get; private set; }
-
-        public TransactionStatus GetStatus() => document.OpenTransaction == this ? TransactionStatus.Started : TransactionStatus.Uninitialized;
 
         public TransactionStatus Start(string name)
         {
@@ -334,16 +317,13 @@ namespace Autodesk.Revit.DB
 
     public enum FailureProcessingResult
     {
-        Continue,
-        ProceedWithCommit,
-        ProceedWithRollBack
+        Continue
     }
 
     public enum FailureSeverity
     {
         None,
-        Warning,
-        Error
+        Warning
     }
 
     /// <summary> The stand-in's model raises no failures: the accessor holds none. </summary>

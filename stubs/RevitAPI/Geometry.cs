@@ -9,7 +9,6 @@ namespace Autodesk.Revit.DB
     {
         public static readonly XYZ Zero = new XYZ(0, 0, 0);
         public static readonly XYZ BasisX = new XYZ(1, 0, 0);
-        public static readonly XYZ BasisY = new XYZ(0, 1, 0);
         public static readonly XYZ BasisZ = new XYZ(0, 0, 1);
 
         public XYZ(double x, double y, double z)
@@ -59,7 +58,6 @@ namespace Autodesk.Revit.DB
         public Transform Inverse => new Transform(Rotate(Origin, -Angle) * -1, -Angle);
 
         public XYZ OfPoint(XYZ point) => Rotate(point, Angle) + Origin;
-        public XYZ OfVector(XYZ vector) => Rotate(vector, Angle);
 
         private static XYZ Rotate(XYZ p, double angle) =>
             new XYZ(p.X * Math.Cos(angle) - p.Y * Math.Sin(angle), p.X * Math.Sin(angle) + p.Y * Math.Cos(angle), p.Z);

@@ -10,38 +10,30 @@ namespace Autodesk.Revit.DB
 {
     public enum Domain
     {
-        DomainUndefined,
         DomainHvac,
         DomainPiping
     }
 
     public enum ConnectorType
     {
-        Invalid,
         End,
         Curve,
-        Physical,
-        Logical
+        Physical
     }
 
     public enum FlowDirectionType
     {
         Bidirectional,
-        In,
         Out
     }
 
     public enum ConnectorProfileType
     {
-        Invalid,
-        Round,
-        Rectangular,
-        Oval
+        Rectangular
     }
 
     public enum MEPSystemClassification
     {
-        UndefinedSystemClassification = 0,
         SupplyHydronic = 7,
         ReturnHydronic = 8
     }
@@ -102,8 +94,6 @@ namespace Autodesk.Revit.DB
         public ConnectorSet() : this(Enumerable.Empty<Connector>()) { }
 
         internal ConnectorSet(IEnumerable<Connector> connectors) { this.connectors = connectors.ToList(); }
-
-        public int Size => connectors.Count;
 
         public bool Insert(Connector connector)
         {

@@ -43,16 +43,13 @@ namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode
     {
-        Manual,
-        ReadOnly
+        Manual
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }
 
@@ -67,13 +64,11 @@ namespace Autodesk.Revit.UI
 
     public enum Tab
     {
-        AddIns,
-        Analyze
+        AddIns
     }
 
     public enum TaskDialogResult
     {
-        None,
         Close
     }
 
@@ -229,7 +224,6 @@ namespace Autodesk.Revit.UI
     {
         internal PushButton(PushButtonData data) : base(data.Name, data.Text)
         {
-            AssemblyName = data.AssemblyName;
             ClassName = data.ClassName;
             ToolTip = data.ToolTip;
             LongDescription = data.LongDescription;
@@ -238,7 +232,6 @@ namespace Autodesk.Revit.UI
             LargeImage = data.LargeImage;
         }
 
-        public string AssemblyName { get; }
         public string ClassName { get; }
         private object image;
         public ImageSource Image { get => (ImageSource)image; set => image = value; }
@@ -267,9 +260,7 @@ namespace Autodesk.Revit.UI.Selection
 {
     public enum ObjectType
     {
-        Nothing,
-        Element,
-        PointOnElement
+        Element
     }
 
     public interface ISelectionFilter

@@ -9,16 +9,13 @@ namespace Autodesk.Revit.DB
         Invalid,
         Text,
         Integer,
-        Number,
         Length,
-        Angle,
         URL,
         YesNo,
         FamilyType,
         HVACAirflow,
         HVACPressure,
         PipeSize,
-        ElectricalCurrent,
         ElectricalPotential,
         NumberOfPoles,
         LoadClassification,
@@ -27,7 +24,6 @@ namespace Autodesk.Revit.DB
 
     public enum DisplayUnitType
     {
-        DUT_UNDEFINED,
         DUT_MILLIMETERS,
         DUT_LITERS_PER_SECOND,
         DUT_CUBIC_METERS_PER_HOUR,
@@ -37,7 +33,6 @@ namespace Autodesk.Revit.DB
 
     public enum StorageType
     {
-        None,
         Integer,
         Double,
         String,
@@ -74,14 +69,11 @@ namespace Autodesk.Revit.DB
         {
             { ParameterType.Text, "Text" },
             { ParameterType.Integer, "Integer" },
-            { ParameterType.Number, "Number" },
             { ParameterType.Length, "Length" },
-            { ParameterType.Angle, "Angle" },
             { ParameterType.URL, "URL" },
             { ParameterType.HVACAirflow, "Air Flow" },
             { ParameterType.HVACPressure, "Pressure" },
             { ParameterType.PipeSize, "Pipe Size" },
-            { ParameterType.ElectricalCurrent, "Current" },
             { ParameterType.ElectricalPotential, "Electrical Potential" }
         };
 

@@ -65,12 +65,6 @@ namespace Welvidor.RevitCommonUtils
             get { return m_name; }
         }
 
-        public ParameterType parameterType
-        {
-            get { return m_parameterType; }
-            set { m_parameterType = value; }
-        }
-
         public BuiltInParameterGroup group
         {
             get { return m_group; }

@@ -90,7 +90,6 @@ namespace Welvidor.RevitCommonUtils
 
                 CSharedParamDef paramDef = new CSharedParamDef();
                 paramDef.guid = id.guid;
-                paramDef.parameterType = id.parameterType;
                 paramDef.group = BuiltInParameterGroup.PG_DATA;
                 paramDef.sharedParamGroup = SharedParamGroupName;
                 paramDef.externalDefinition = externalDefinition;

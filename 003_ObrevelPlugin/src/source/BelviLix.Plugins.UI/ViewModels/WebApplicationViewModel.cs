@@ -46,17 +46,6 @@ namespace BelviLix.Plugins.ViewModels
 		public string DownloadingResults { get; set; }
 
 		/// <summary>
-		/// HelpText for Webbrowser below list view (otherwise empty)
-		/// </summary>
-		public string HelpText
-		{
-			get
-			{
-				return "Dimension the air handling unit and then click Continue to import it into CAD drawing.";
-			}
-		}
-
-		/// <summary>
 		/// Webbrowser window title.
 		/// </summary>
 		public string DialogsTitle
