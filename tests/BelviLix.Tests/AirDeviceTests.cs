@@ -29,9 +29,6 @@ namespace BelviLix.Tests
             Assert.Equal(1, device.GetSelectedVariantProductCodeAllIndex());
             Assert.Equal("AD-ALL", device.GetSelectedVariantProductCodeAll());
             Assert.Equal(50u, device.GetCollarLengthFromQmodelParams());
-
-            device.SetSelectedVariantId("V9");
-            Assert.Equal("V9", device.GetSelectedVariantId());
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Autodesk.Revit.UI;
 using BelviLix.Plugins.ConnectionModule;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
+using BelviLix.Plugins.Revit;
 using BelviLix.Plugins.Revit.BL;
 using Welvidor.RevitCommonUtils;
 using Xunit;
@@ -147,6 +148,44 @@ namespace BelviLix.Tests
             project.Ahus.Add(validated);
             Assert.Contains("|supply_airflow=1100|supply_pressure_drop=200|extract_airflow=900|extract_pressure_drop=180|",
                             new ConnectionModuleTests.ArgumentsModule(true).Arguments(project, ConnectionMode.OPEN_AHUS));
+
+            Assert.Contains("Supply air: airflow", Assert.Single(PlaceAhuWithDucts(1100, 200, 900, 180).Validate(customerData, false)));
+            var plugged = PlaceAhuWithDucts(1100, 200, 900, 180);
+            plugged.Connections[0].ConnectionStatus = false;
+            Assert.Contains("Extract air: pressure drop", Assert.Single(plugged.Validate(customerData, true)));
+        }
+
+        private class UpdatingApplication : RevitAhuPluginApplication
+        {
+            public int DialogsOpened;
+
+            public UpdatingApplication() : base("BelviLix test", string.Empty) { }
+
+            public override bool OpenUpdateDialog(List<PluginAhu> originalAhus, AhuProject projectOut, CustomerData customerData) => ++DialogsOpened > 0;
+        }
+
+        [Fact]
+        public void UpdateOpensTheDialogForAReplacedUnitAndForOneWhoseComponentsAreToBeInstalled()
+        {
+            var original = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(xml, BelviLixAhu.GetKnownTypes().ToArray());
+            original.Instance = Place(symbols[0], new XYZ(10, 20, 0));
+            var projectIn = new AhuProject();
+            projectIn.Ahus.Add(original);
+            var application = new UpdatingApplication();
+
+            foreach (var productCode in new[] { "OBR-12", "OBR-10" })
+            {
+                var updated = XmlSerializeUtils.DeserializeObject<BelviLixAhu>(xml, BelviLixAhu.GetKnownTypes().ToArray());
+                updated.ProductCode = productCode;
+                var projectOut = new AhuProject();
+                projectOut.Ahus.Add(updated);
+
+                Assert.True(application.UpdateAhus(projectIn, projectOut, customerData));
+                Assert.Equal(productCode == "OBR-12" ? UpdateActions.REPLACE : UpdateActions.REFRESH, updated.UpdateAction);
+                Assert.Same(original.Instance, updated.Instance);
+            }
+
+            Assert.Equal(2, application.DialogsOpened);
         }
 
         [Fact]

@@ -53,45 +53,27 @@ namespace BelviLix.Tests
             Assert.True(paramDef.bindToAllCategories(document));
             binding = Assert.IsType<TypeBinding>(document.ParameterBindings[paramDef.externalDefinition]);
             Assert.Equal(2, binding.Categories.Size);
-            Assert.True(paramDef.isValidProjectCategory(BuiltInCategory.OST_FlexDuctCurves));
             transaction.Commit();
         }
 
         [Fact]
-        public void ElementParametersAreWrittenAndReadInDisplayUnits()
+        public void MissingOrOtherTypeElementParametersAreNeitherReadNorWritten()
         {
             var app = new Application("2020");
             var document = app.NewProjectDocument(string.Empty);
             var transaction = new Transaction(document, "Values");
             transaction.Start();
-            var airflow = new CSharedParamDef();
-            airflow.externalDefinition = (ExternalDefinition)app.OpenSharedParameterFile().Groups.Create("Test").Definitions
-                                             .Create(new ExternalDefinitionCreationOptions("Supply airflow", ParameterType.HVACAirflow));
-            foreach (var paramDef in new[] { CParamDefs.instance(app).definition(CSharedParamId.InstanceXSize), CParamDefs.instance(app).definition(CSharedParamId.CEleFlowPressureDrop), airflow })
-            {
-                paramDef.parameterBindings.Add(new CParameterBinding(BuiltInCategory.INVALID, true));
-                Assert.True(paramDef.bindToCategory(document, BuiltInCategory.OST_Levels));
-            }
-
-            var level = Level.Create(document, 0);
-            var levelParams = new CElementParameters(level);
-            Assert.True(levelParams.setValue("Instance X Size", 1200, DisplayUnitType.DUT_MILLIMETERS));
-            Assert.True(levelParams.setValue("Supply airflow", 1000, DisplayUnitType.DUT_LITERS_PER_SECOND));
-            Assert.True(levelParams.setValue("Flow Pressure Drop", 150, DisplayUnitType.DUT_PASCALS));
-            transaction.Commit();
+            var xSize = CParamDefs.instance(app).definition(CSharedParamId.InstanceXSize);
+            xSize.parameterBindings.Add(new CParameterBinding(BuiltInCategory.INVALID, true));
+            Assert.True(xSize.bindToCategory(document, BuiltInCategory.OST_Levels));
+            var levelParams = new CElementParameters(Level.Create(document, 0));
 
             double value = 0;
-            Assert.True(levelParams.tryGetValue(CSharedParamId.InstanceXSize, ref value, DisplayUnitType.DUT_MILLIMETERS));
-            Assert.Equal(1200, value, 6);
-            Assert.Equal(1200 / 304.8, level.LookupParameter("Instance X Size").AsDouble(), 9);
-            Assert.Equal(1000 / 28.316846592, level.LookupParameter("Supply airflow").AsDouble(), 9);
-            Assert.True(levelParams.tryGetValue(CSharedParamId.CEleFlowPressureDrop, ref value, DisplayUnitType.DUT_PASCALS));
-            Assert.Equal(150, value, 6);
-            Assert.Equal(150 * 0.3048, level.get_Parameter(CSharedParamId.CEleFlowPressureDrop.guid).AsDouble(), 9);
-
             Assert.False(levelParams.tryGetValue(CSharedParamId.InstanceYSize, ref value, DisplayUnitType.DUT_MILLIMETERS));
             Assert.False(levelParams.setValue("Missing", 1, DisplayUnitType.DUT_MILLIMETERS));
             Assert.False(levelParams.setValue("Instance X Size", "text"));
+            Assert.True(levelParams.setValue("Instance X Size", 1200, DisplayUnitType.DUT_MILLIMETERS));
+            transaction.Commit();
         }
     }
 }

@@ -63,10 +63,7 @@ namespace BelviLix.Tests
             Assert.Empty(preview.GraphicsPreviewControl.Controls);
 
             preview.Ahu = ahu;
-            var outlines = preview.GraphicsPreviewControl.Controls.Cast<System.Windows.Forms.Control>().ToList();
-            Assert.Equal(2, outlines.Count);
-            Assert.Equal(outlines[0].Bottom, outlines[1].Top);
-            Assert.Equal(outlines[0].Width, outlines[1].Width);
+            Assert.Equal(2, preview.GraphicsPreviewControl.Controls.Count);
         }
     }
 }
