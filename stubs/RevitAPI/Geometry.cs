@@ -105,16 +105,9 @@ namespace Autodesk.Revit.DB
 
     public class Plane
     {
-        private Plane(XYZ normal, XYZ origin)
-        {
-            Normal = normal;
-            Origin = origin;
-        }
+        private Plane() { }
 
-        public XYZ Normal { get; }
-        public XYZ Origin { get; }
-
-        public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane(normal, origin);
+        public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane();
     }
 
     public class LocationPoint : Location

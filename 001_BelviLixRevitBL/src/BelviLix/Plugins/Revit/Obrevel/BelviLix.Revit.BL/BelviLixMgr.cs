@@ -121,7 +121,7 @@ namespace BelviLix.Plugins.Revit.BL
     {
       foreach (AhuConnection connection in ahu.Connections.Where(c => c.ConnectionType == CONNECTION_TYPE.DUCT && (c.SystemTypeID == "SUPPLY" || c.SystemTypeID == "EXTRACT")))
       {
-        string[] ids = PropertyIds[connection.SystemTypeID == "SUPPLY" ? DuctSystemType.SupplyAir : DuctSystemType.ReturnAir];
+        string[] ids = PropertyIds[CPluginAhuCreator.ductSystemType(connection.SystemTypeID)];
         ahu.Properties.SetPropertyValue(ids[0], connection.Qv_ls);
         ahu.Properties.SetPropertyValue(ids[1], connection.Dp_Pa);
       }

@@ -245,7 +245,7 @@ namespace BelviLix.Plugins.Revit.BL
       }
     }
 
-    private static DuctSystemType ductSystemType(string systemTypeID)
+    internal static DuctSystemType ductSystemType(string systemTypeID)
     {
       switch (systemTypeID)
       {
