@@ -36,6 +36,7 @@ namespace BelviLix.Tests
         {
             Assert.Equal(0u, NewAirDevice("D=125;CL=x;").GetCollarLengthFromQmodelParams());
             Assert.Equal(0u, NewAirDevice("D=125").GetCollarLengthFromQmodelParams());
+            Assert.Equal(0u, NewAirDevice("D=125;CA=0;").GetCollarLengthFromQmodelParams());
         }
 
         [Fact]

@@ -114,7 +114,7 @@ namespace BelviLix.Tests
 
             public override bool InsertShunt(Shunt shunt) => true;
             public override bool UpdateShuntUnit(Shunt belviLixShunt, Shunt updatedShunt) { Calls.Add("update " + updatedShunt.UserCode); return UpdateResult; }
-            public override bool ReplaceShuntUnit(Shunt belviLixshunt, Shunt updatedShunt) { Calls.Add("replace " + updatedShunt.UserCode); return true; }
+            public override bool ReplaceShuntUnit(Shunt belviLixshunt, Shunt updatedShunt) { Calls.Add("replace " + updatedShunt.UserCode); return UpdateResult; }
             public override void UpdateShuntData(ref Shunt shunt, double? pressureReq, List<BelviLixProjectSystem> heatingSystems) { }
         }
 
@@ -132,6 +132,8 @@ namespace BelviLix.Tests
 
             service.UpdateResult = false;
             Assert.Equal(-1, service.UpdateSingleShunt(NewShunt(), NewShunt(), out message));
+            Assert.EndsWith("update failed.", message);
+            Assert.Equal(-1, service.UpdateSingleShunt(NewShunt(), NewShunt("SID=L;DN=32;KVS=4.0"), out message));
             Assert.EndsWith("update failed.", message);
         }
 

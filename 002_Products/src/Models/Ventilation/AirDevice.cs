@@ -52,6 +52,8 @@ namespace BelviLix.Plugins.Models.Ventilation
             {
                 var param = Variants[GetSelectedVariantIndex()].GeometryModelParams;
                 var firstCLIndex = param.IndexOf("CL=", StringComparison.InvariantCulture) + "CL=".Length;
+                if (firstCLIndex < "CL=".Length)
+                    return returnValue;
                 var lastCLIndex = param.IndexOf(";", firstCLIndex, StringComparison.InvariantCulture);
                 if (!uint.TryParse(param.Substring(firstCLIndex, lastCLIndex - firstCLIndex), out returnValue))
                     returnValue = 0;

@@ -517,8 +517,8 @@ namespace BelviLix.Plugins.Models.AHU
           SetFamilyParameterToReadOnly(familyDoc, paramsahu, CSharedParamId.InstanceYSize);
           SetFamilyParameterToReadOnly(familyDoc, paramsahu, CSharedParamId.InstanceZSize);
 
-          familyDoc.LoadFamily(UiDoc.Document, new FamilyLoadOption());
           trans2.Commit();
+          familyDoc.LoadFamily(UiDoc.Document, new FamilyLoadOption());
         }
       }
     }
@@ -785,7 +785,7 @@ namespace BelviLix.Plugins.Models.AHU
       string xmlData = CPluginAhuCreator.getXmlData(instance);
 
       BelviLixAhuComponent component = XmlSerializeUtils.DeserializeObject<BelviLixAhuComponent>(xmlData, BelviLixAhu.GetKnownTypes().ToArray());
-      if (Childs.First(c => c.ID == component.ID) == null)
+      if (Childs.FirstOrDefault(c => c.ID == component.ID) == null)
       {
         throw new Exception("Cannot find the duct component ID when trying to set systems.");
       }
@@ -926,7 +926,7 @@ namespace BelviLix.Plugins.Models.AHU
                   }
                   else if (connFromInstance.CConnector.Domain == Domain.DomainPiping)
                   {
-                    var connData = connectors.FirstOrDefault(conn => conn.CConnector.Owner.Id == element.Id
+                    var connData = connectors.FirstOrDefault(conn => conn.SystemType == connFromInstance.SystemType && conn.PipeSystemType == connFromInstance.PipeSystemType && conn.CConnector.Owner.Id == element.Id
                                                                      && conn.CConnector.Domain == connFromInstance.CConnector.Domain && conn.CConnector.PipeSystemType == connFromInstance.CConnector.PipeSystemType
                                                                      && conn.CConnector.AssignedFlowDirection == connFromInstance.CConnector.AssignedFlowDirection);
                     if (connData != null)
@@ -1054,7 +1054,7 @@ namespace BelviLix.Plugins.Models.AHU
       string xmlData = CPluginAhuCreator.getXmlData(instance);
 
       BelviLixAhuComponent component = XmlSerializeUtils.DeserializeObject<BelviLixAhuComponent>(xmlData, BelviLixAhu.GetKnownTypes().ToArray());
-      PluginAhu comp = Childs.First(c => c.ID == component.ID);
+      PluginAhu comp = Childs.FirstOrDefault(c => c.ID == component.ID);
       if (comp == null)
       {
         throw new Exception("Appropriate duct component not found when updating duct component parameters.");
@@ -1388,12 +1388,14 @@ namespace BelviLix.Plugins.Models.AHU
 
       try
       {
-        Transaction trans = new Transaction(UiDoc.Document, "Set system");
-        trans.Start();
-        ConnectorSet conns = new ConnectorSet();
-        conns.Insert(connector);
-        system.Add(conns);
-        trans.Commit();
+        using (Transaction trans = new Transaction(UiDoc.Document, "Set system"))
+        {
+          trans.Start();
+          ConnectorSet conns = new ConnectorSet();
+          conns.Insert(connector);
+          system.Add(conns);
+          trans.Commit();
+        }
       }
       catch (Exception e)
       {

@@ -42,7 +42,8 @@ namespace BelviLix.Plugins.Models.Shunt
                 }
 
                 /// Product changed. Delete and insert new.
-                ReplaceShuntUnit(belviLixShunt_, updatedShunt_);
+                if (!ReplaceShuntUnit(belviLixShunt_, updatedShunt_))
+                    throw new Exception();
                 message_ += $" updated successfully.\r\nShunt unit geometry changed.\r\nNew unit is {updatedShunt_.ProductCode}.";
                 retVal = UpdateStatus.ReplaceUpdate;
             }
