@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 
@@ -7,11 +9,13 @@ namespace BelviLix.Plugins.Models
 {
     public static class XmlSerializeUtils
     {
+        private static readonly ConcurrentDictionary<string, XmlSerializer> serializers = new ConcurrentDictionary<string, XmlSerializer>();
+
         public static string SerializeObject<T>(T value, Type[] extraTypes)
         {
             using (StringWriter writer = new StringWriter())
             {
-                new XmlSerializer(typeof(T), extraTypes).Serialize(writer, value);
+                GetSerializer(typeof(T), extraTypes).Serialize(writer, value);
                 return writer.ToString();
             }
         }
@@ -20,9 +24,15 @@ namespace BelviLix.Plugins.Models
         {
             using (StringReader reader = new StringReader(xml))
             {
-                return (T)new XmlSerializer(typeof(T), extraTypes).Deserialize(reader);
+                return (T)GetSerializer(typeof(T), extraTypes).Deserialize(reader);
             }
         }
+
+        /// <summary>
+        /// One serializer for each type with its extra types: each new serializer with extra types loads an assembly of its own.
+        /// </summary>
+        private static XmlSerializer GetSerializer(Type type, Type[] extraTypes) =>
+            serializers.GetOrAdd(string.Join(";", new[] { type }.Concat(extraTypes).Select(t => t.AssemblyQualifiedName)), key => new XmlSerializer(type, extraTypes));
     }
 
     public static class StaticUtils

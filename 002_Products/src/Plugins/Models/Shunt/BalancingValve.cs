@@ -4,8 +4,8 @@ namespace BelviLix.Plugins.Models.Shunt
 {
     public class BalancingValve : Valve
     {
-        [XmlIgnore] public double KVMax { get => 0.95 * KV; set { } }
+        [XmlIgnore] public double KVMax { get => 1.0 * KV; set { } }
 
-        [XmlIgnore] public double KVMin { get => 1.0 * KV; set { } }
+        [XmlIgnore] public double KVMin { get => 0.95 * KV; set { } }
     }
 }

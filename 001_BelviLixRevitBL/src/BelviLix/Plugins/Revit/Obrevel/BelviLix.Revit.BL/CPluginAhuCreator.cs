@@ -103,20 +103,27 @@ namespace BelviLix.Plugins.Revit.BL
     {
       string template = category == BuiltInCategory.OST_MechanicalEquipment ? "Metric Mechanical Equipment.rft" : "Metric Generic Model.rft";
       Document familyDoc = app.NewFamilyDocument(Path.Combine(templateFolder, template));
-      using (Transaction transaction = new Transaction(familyDoc, "Create family"))
-      {
-        transaction.Start();
-        familyDoc.OwnerFamily.FamilyCategory = Category.GetCategory(familyDoc, category);
-        familyDoc.FamilyManager.NewType(name);
-        addContent(familyDoc);
-        transaction.Commit();
-      }
-
       string familyFile = Path.Combine(Path.GetTempPath(), name + ".rfa");
-      familyDoc.SaveAs(familyFile, new SaveAsOptions { OverwriteExistingFile = true });
-      Family family = familyDoc.LoadFamily(doc, new FamilyLoadOption());
-      familyDoc.Close(false);
-      File.Delete(familyFile);
+      Family family;
+      try
+      {
+        using (Transaction transaction = new Transaction(familyDoc, "Create family"))
+        {
+          transaction.Start();
+          familyDoc.OwnerFamily.FamilyCategory = Category.GetCategory(familyDoc, category);
+          familyDoc.FamilyManager.NewType(name);
+          addContent(familyDoc);
+          transaction.Commit();
+        }
+
+        familyDoc.SaveAs(familyFile, new SaveAsOptions { OverwriteExistingFile = true });
+        family = familyDoc.LoadFamily(doc, new FamilyLoadOption());
+      }
+      finally
+      {
+        familyDoc.Close(false);
+        File.Delete(familyFile);
+      }
 
       return family.GetFamilySymbolIds().Select(id => doc.GetElement(id)).OfType<FamilySymbol>().First(symbol => symbol.Name == name);
     }

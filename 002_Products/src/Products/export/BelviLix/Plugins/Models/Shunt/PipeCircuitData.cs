@@ -40,7 +40,7 @@ namespace BelviLix.Plugins.Models.Shunt
         [XmlElement("function")] public int FlowFunction { get; set; }
 
         public void CalculateFlow(SecondaryCircuit secCircuit_) =>
-            Flow_ls = secCircuit_.Flow_ls * secCircuit_.DeltaT() / DeltaT();
+            Flow_ls = DeltaT() > 0 ? secCircuit_.Flow_ls * secCircuit_.DeltaT() / DeltaT() : 0;
     }
 
     public class SecondaryCircuit : PipeCircuitData

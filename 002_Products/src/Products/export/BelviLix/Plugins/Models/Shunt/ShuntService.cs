@@ -92,6 +92,9 @@ namespace BelviLix.Plugins.Models.Shunt
             }
             catch (Exception)
             {
+                /// The failed shunt and those after it were not updated.
+                while (returnStatusList.Count < updatedShuntList_.Count)
+                    returnStatusList.Add(UpdateStatus.Failure);
             }
 
             return returnStatusList;
