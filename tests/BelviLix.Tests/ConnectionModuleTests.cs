@@ -82,6 +82,16 @@ namespace BelviLix.Tests
             Assert.Equal("2", (string)input.Element("prim_flow_ls"));
             Assert.Equal("45", (string)input.Element("sec_temp_ret_c"));
             Assert.Equal("1500", (string)input.Element("sec_dp_pa"));
+
+            CommaCulture.Run(() =>
+            {
+                input = XElement.Parse(new InputModule().GenerateInputXML(new Version(2, 3, 14),
+                    new PrimaryCircuit { TempSupply = "60", TempReturn = "40", Flow_ls = 2.5 },
+                    new SecondaryCircuit { TempSupply = "55", TempReturn = "45", Flow_ls = 4.5, PressureDrop_pa = 1500.5 }));
+                Assert.Equal("2.5", (string)input.Element("prim_flow_ls"));
+                Assert.Equal("4.5", (string)input.Element("sec_flow_ls"));
+                Assert.Equal("1500.5", (string)input.Element("sec_dp_pa"));
+            });
         }
     }
 }

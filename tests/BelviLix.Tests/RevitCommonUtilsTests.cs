@@ -34,6 +34,11 @@ namespace BelviLix.Tests
             Assert.Equal("LENGTH", CSharedParamDef.parameterTypeLabel(ParameterType.Length));
             Assert.Equal("YESNO", CSharedParamDef.parameterTypeLabel(ParameterType.YesNo));
             Assert.Equal("WIRE_SIZE", CSharedParamDef.parameterTypeLabel(ParameterType.WireSize));
+            CommaCulture.Run(() =>
+            {
+                CSharedParamDef.parameterTypeLabel(ParameterType.Length);
+                Assert.Equal("de-DE", System.Threading.Thread.CurrentThread.CurrentCulture.Name);
+            });
         }
 
         [Fact]

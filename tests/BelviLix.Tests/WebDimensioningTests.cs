@@ -36,6 +36,7 @@ namespace BelviLix.Tests
 
             Assert.Equal("CON=1&DMM=200&AF=55&LW63=40&LW125=41.5&LW250=x&SID=s1&CID=AutoCAD" + version + "&LNG=sv",
                          Encoding.UTF8.GetString(viewModel.GetPostData()));
+            CommaCulture.Run(() => Assert.Contains("&LW125=41.5&", Encoding.UTF8.GetString(viewModel.GetPostData())));
         }
 
         [Fact]
@@ -57,6 +58,10 @@ namespace BelviLix.Tests
                 Assert.True(deviceViewModel.Download.CanExecute(null));
                 Assert.Contains("OBR-10", ahuViewModel.DownloadingResults);
                 Assert.Contains("OBR-10", deviceViewModel.DownloadingResults);
+
+                server.Files.Remove("/s1.xml");
+                Assert.False(ahuViewModel.Download.CanExecute(null));
+                Assert.False(deviceViewModel.Download.CanExecute(null));
             }
         }
 

@@ -410,11 +410,11 @@ namespace BelviLix.Plugins.UI
         /// <param name="belviLixshunt_">BelviLix shunt containing SID value.</param>
         private void UpdateShuntQModelParams(ref Shunt customerShunt_, Shunt belviLixshunt_)
         {
-            if (!customerShunt_.QModelParams.Contains("SID=") && belviLixshunt_.QModelParams.Contains("SID="))
+            if (!(customerShunt_.QModelParams ?? string.Empty).Contains("SID=") && belviLixshunt_.QModelParams.Contains("SID="))
             {
-                customerShunt_.QModelParams = customerShunt_.QModelParams.Insert(0,
+                customerShunt_.QModelParams = (customerShunt_.QModelParams ?? string.Empty).Insert(0,
                         belviLixshunt_.QModelParams.Substring(
-                            belviLixshunt_.QModelParams.IndexOf("SID=", System.StringComparison.Ordinal), "SID=X;".Length)
+                            belviLixshunt_.QModelParams.IndexOf("SID=", System.StringComparison.Ordinal), "SID=X".Length) + ";"
                     );
             }
         }

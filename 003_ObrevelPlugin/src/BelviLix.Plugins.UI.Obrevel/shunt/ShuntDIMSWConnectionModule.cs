@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using BelviLix.Plugins.Models.Shunt;
@@ -34,12 +35,12 @@ namespace BelviLix.Plugins.UI
                 writer.WriteElementString("plugin_ver", pluginVersion);
                 writer.WriteElementString("prim_temp_sup_c", primCircuit_.TempSupply.ToString());
                 writer.WriteElementString("prim_temp_ret_c", primCircuit_.TempReturn.ToString());
-                writer.WriteElementString("prim_flow_ls", primCircuit_.Flow_ls.ToString());
+                writer.WriteElementString("prim_flow_ls", primCircuit_.Flow_ls.ToString(CultureInfo.InvariantCulture));
 
                 writer.WriteElementString("sec_temp_sup_c", secCircuit_.TempSupply.ToString());
                 writer.WriteElementString("sec_temp_ret_c", secCircuit_.TempReturn.ToString());
-                writer.WriteElementString("sec_flow_ls", secCircuit_.Flow_ls.ToString());
-                writer.WriteElementString("sec_dp_pa", secCircuit_.PressureDrop_pa.ToString());
+                writer.WriteElementString("sec_flow_ls", secCircuit_.Flow_ls.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("sec_dp_pa", secCircuit_.PressureDrop_pa.ToString(CultureInfo.InvariantCulture));
 
                 writer.WriteEndElement();
                 writer.Flush();

@@ -78,7 +78,7 @@ namespace Welvidor.RevitCommonUtils
         {
             if (!m_definitions.ContainsKey(id))
             {
-                DefinitionFile file = m_app.OpenSharedParameterFile();
+                DefinitionFile file = m_app.OpenSharedParameterFile() ?? throw new InvalidOperationException("No shared parameter file is set in Revit.");
                 DefinitionGroup group = file.Groups.get_Item(SharedParamGroupName) ?? file.Groups.Create(SharedParamGroupName);
                 ExternalDefinition externalDefinition = group.Definitions.get_Item(id.name) as ExternalDefinition;
                 if (externalDefinition == null)

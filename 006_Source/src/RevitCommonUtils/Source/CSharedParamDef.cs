@@ -227,7 +227,12 @@ namespace Welvidor.RevitCommonUtils
                 retVal = cat + "_" + retVal;
             }
 
-            return retVal.ToUpper();
+            retVal = retVal.ToUpper();
+
+            // Restore the saved Culture Setting
+            thd.CurrentCulture = saveCulture;
+
+            return retVal;
         }
 
         // Make this method private because direct calls to bindToCategory()

@@ -166,7 +166,7 @@ namespace BelviLix.Plugins.ConnectionModule
                         {
                             SpecialDownload = true;
                         }
-                        if (file.ToLower().EndsWith(".xml"))
+                        if (file.ToLower().EndsWith(".xml") && (SpecialDownload || Path.GetFileName(file) == Path.GetFileName(downloadingResultsFile)))
                         {
                             downloadingResultsFilePath = file;
                             break;
@@ -219,6 +219,10 @@ namespace BelviLix.Plugins.ConnectionModule
 
                     ahu.Vendor = ahu.CustomerData.Customer;
                 }
+            }
+            else
+            {
+                return null;
             }
             foreach (var item in project.Ahus)
             {
@@ -358,7 +362,7 @@ namespace BelviLix.Plugins.ConnectionModule
                 {
                     device.CustomerData = customerData;
                     device.UserCode = webApplicationViewModel.UserCode;
-                    if (projectIn != null && projectIn.Devices != null && projectIn.Devices[0] != null)
+                    if (projectIn != null && projectIn.Devices != null && projectIn.Devices.Count > 0 && projectIn.Devices[0] != null)
                     {
                         device.ReplacableElement = projectIn.Devices[0].ReplacableElement;
                         device.Properties.SetPropertyValue<int>("Shape_ID", projectIn.Devices[0].Properties.GetPropertyValue<int>("Shape_ID"));

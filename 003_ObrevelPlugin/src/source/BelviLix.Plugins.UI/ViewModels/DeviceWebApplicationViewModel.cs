@@ -1,6 +1,7 @@
 using Welvidor.WPFAPI.ViewModels;
 using Welvidor.WPFAPI.Utils;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Net;
@@ -215,9 +216,9 @@ namespace BelviLix.Plugins.ViewModels
 					{
 						float soundValue = 0;
 						int labData = 0;
-						if (float.TryParse(sound, out soundValue))
+						if (float.TryParse(sound, NumberStyles.Float, CultureInfo.InvariantCulture, out soundValue))
 						{
-							result = AddPostDataItem(result, configuratorSoundKeys[counter++], soundValue.ToString());
+							result = AddPostDataItem(result, configuratorSoundKeys[counter++], soundValue.ToString(CultureInfo.InvariantCulture));
 						}
 						else if (int.TryParse(sound, out labData))
 						{
@@ -301,6 +302,7 @@ namespace BelviLix.Plugins.ViewModels
 					}
 					catch (Exception)
 					{
+						downloadingResults = string.Empty;
 						return;
 					}
 				}

@@ -135,6 +135,7 @@ namespace BelviLix.Plugins.ViewModels
 				}
 				catch (Exception)
 				{
+					DownloadingResults = string.Empty;
 				}
 			}
 		}

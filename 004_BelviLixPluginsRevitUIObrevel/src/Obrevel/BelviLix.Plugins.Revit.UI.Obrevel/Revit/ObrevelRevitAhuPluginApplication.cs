@@ -303,7 +303,7 @@ namespace BelviLix.Plugins.Revit
 
                     originalAhu.RemoveChildren(uiDoc, app, true);
 
-                    if (projectOut.Ahus[0].UpdateAction == UpdateActions.CREATE)
+                    if (selectedBelviLixAhu.UpdateAction == UpdateActions.CREATE)
                     {
                         originalAhu.Remove();
                     }
