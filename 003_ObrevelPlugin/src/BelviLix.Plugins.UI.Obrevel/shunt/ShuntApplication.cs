@@ -181,7 +181,7 @@ namespace BelviLix.Plugins.UI
 
                     recalcShuntList = shuntConnModule.StartRecalculateOperation(pluginVersion_, CustomerData.ApplicationName, belviLixShuntList, ref resCode, ref resMsg);
 
-                    if (recalcShuntList != null && recalcShuntList.Count != 0)
+                    if (recalcShuntList != null && recalcShuntList.Count == belviLixShuntList.Count)
                     {
                         if (recalcShuntList.Count == belviLixShuntList.Count)
                         {
@@ -206,8 +206,10 @@ namespace BelviLix.Plugins.UI
                     }
                     else
                     {
-                        resCode = -1;
-                        resMsg = "All shunts not recalculated.";
+                        if (resCode == 0)
+                            resCode = -1;
+                        if (string.IsNullOrEmpty(resMsg))
+                            resMsg = "All shunts not recalculated.";
                         string errDesc = string.Format("Recalculate operation failed.\r\nCode: {0}\r\nMessage: {1}", resCode, resMsg);
                         MessageBox.Show(errDesc, "Shunt recalculate operation", MessageBoxButton.OK, MessageBoxImage.Error);
                     }

@@ -20,7 +20,7 @@ namespace BelviLix.Plugins.UI
             this.Title = applicationName_;
 
             userCodeTextBox.Text = userCode_;
-            userCodeOK = true;
+            userCodeOK = userCodeTextBox.Text.Length > 0;
 
             airFlowTextBox.Text = AirFlow.ToString("0.0");
             if(AirFlow > 0)
@@ -64,8 +64,8 @@ namespace BelviLix.Plugins.UI
         {
             airFlowOK = false;
 
-            float val = 0;
-            if (float.TryParse(airFlowTextBox.Text, out val))
+            decimal val = 0;
+            if (decimal.TryParse(airFlowTextBox.Text, out val))
             {
                 if(val > 0)
                     airFlowOK = true;

@@ -80,12 +80,14 @@ namespace BelviLix.Plugins.ViewModels
 		{
 			while (downloadUrls.Any())
 			{
-				WebClient wc = new WebClient();
-				string url;
-				if (downloadUrls.TryDequeue(out url))
+				using (WebClient wc = new WebClient())
 				{
-					string fileName = Path.GetFileName(url);
-					wc.DownloadFile(url, DownloadPath + fileName);
+					string url;
+					if (downloadUrls.TryDequeue(out url))
+					{
+						string fileName = Path.GetFileName(url);
+						wc.DownloadFile(url, DownloadPath + fileName);
+					}
 				}
 			}
 		}

@@ -69,12 +69,14 @@ namespace BelviLix.Plugins.ViewModels
             {
                 try
                 {
-                    WebClient wc = new WebClient();
-                    string url;
-                    if (downloadUrls.TryDequeue(out url))
+                    using (WebClient wc = new WebClient())
                     {
-                        fileName = Path.GetFileName(url);
-                        wc.DownloadFile(url, DownloadPath + fileName);
+                        string url;
+                        if (downloadUrls.TryDequeue(out url))
+                        {
+                            fileName = Path.GetFileName(url);
+                            wc.DownloadFile(url, DownloadPath + fileName);
+                        }
                     }
                 }
                 catch (Exception ex)

@@ -48,11 +48,11 @@ namespace BelviLix.Plugins.UI
     private void AirFlowTextBox_TextChanged( object sender, TextChangedEventArgs e )
     {
       airFlowOK = false;
-      float value;
+      decimal value;
 
-      if ( float.TryParse( airFlowTextBox.Text, out value ) )
+      if ( decimal.TryParse( airFlowTextBox.Text, out value ) )
       {
-        if (value > 0.0)
+        if (value > 0)
         { 
           airFlowOK = true;
         }
