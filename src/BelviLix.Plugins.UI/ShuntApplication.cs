@@ -198,9 +198,9 @@ namespace BelviLix.Plugins.UI
                             GenerateCalculationReport(ref recalcShuntList, belviLixShuntList);
 
                             //create delegate
-                            DrawingUpdater delgt = new DrawingUpdater(UpdateRecalculatedShunts);
+                            DrawingUpdater drawingUpdater = new DrawingUpdater(UpdateRecalculatedShunts);
                             //report list updates after shunt update operations, because of the update-report communication
-                            CalculationReportDialog report = new CalculationReportDialog(CustomerData.ApplicationName, CustomerData.Logo, calcReportList, delgt);
+                            CalculationReportDialog report = new CalculationReportDialog(CustomerData.ApplicationName, CustomerData.Logo, calcReportList, drawingUpdater);
                             report.ShowDialog();
                         }
                     }

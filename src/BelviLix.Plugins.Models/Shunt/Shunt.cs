@@ -271,8 +271,8 @@ namespace BelviLix.Plugins.Models.Shunt
             if (baseValue.Length > 5)
                 baseValue = baseValue.Substring(0, 5);
 
-            var ticks = Guid.NewGuid().ToString().Substring(0, 5);
-            return baseValue + ticks;
+            var randomPart = Guid.NewGuid().ToString().Substring(0, 5);
+            return baseValue + randomPart;
         }
     }
 }

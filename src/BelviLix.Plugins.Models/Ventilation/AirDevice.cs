@@ -41,8 +41,8 @@ namespace BelviLix.Plugins.Models.Ventilation
             if (baseValue.Length > 5)
                 baseValue = baseValue.Substring(0, 5);
 
-            var ticks = Guid.NewGuid().ToString().Substring(0, 5);
-            return baseValue + ticks;
+            var randomPart = Guid.NewGuid().ToString().Substring(0, 5);
+            return baseValue + randomPart;
         }
 
         public uint GetCollarLengthFromQmodelParams()

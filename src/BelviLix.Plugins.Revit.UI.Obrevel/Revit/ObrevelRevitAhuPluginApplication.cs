@@ -281,15 +281,15 @@ namespace BelviLix.Plugins.Revit
                                               AhuProject projectOut,
                                               Models.CustomerData customerData)
         {
-            var airFlowsAndDiameter = (originalAhus.FirstOrDefault() as BelviLixAhu).Instance;
+            var originalInstance = (originalAhus.FirstOrDefault() as BelviLixAhu).Instance;
             var updateProjectChanged = false;
 
-            var autoCADInstallVM = new RevitInstallViewModel(customerData, 
-                                                             BL.BelviLixMgr.GetBelviLixSystems(uiDoc, airFlowsAndDiameter), 
+            var installViewModel = new RevitInstallViewModel(customerData, 
+                                                             BL.BelviLixMgr.GetBelviLixSystems(uiDoc, originalInstance), 
                                                              projectOut, 
                                                              InstallViewMode.Update, 
                                                              true);
-            var dialogResult = ShowInstallDialog(autoCADInstallVM, InstallViewMode.Update);
+            var dialogResult = ShowInstallDialog(installViewModel, InstallViewMode.Update);
             if (dialogResult.HasValue && dialogResult.Value == true)
             {
                 foreach (BelviLixAhu originalAhu in originalAhus)
@@ -309,10 +309,10 @@ namespace BelviLix.Plugins.Revit
                     }
                 }
 
-                InstallProducts(autoCADInstallVM.AhusAndComponentsVM, InstallViewMode.Update);
+                InstallProducts(installViewModel.AhusAndComponentsVM, InstallViewMode.Update);
                 updateProjectChanged = true;
             }
-            autoCADInstallVM.Dispose();
+            installViewModel.Dispose();
             return updateProjectChanged;
         }
 
@@ -376,13 +376,13 @@ namespace BelviLix.Plugins.Revit
         /// </summary>
         public void ShowInstallDialog(bool validateSystems, Models.CustomerData customerData, AhuProject project, InstallViewMode viewMode)
         {
-            var autoCADInstallVM = new RevitInstallViewModel(customerData, BL.BelviLixMgr.GetBelviLixSystems(uiDoc, null), project, viewMode, validateSystems);
-            var dialogResult = ShowInstallDialog(autoCADInstallVM, viewMode);
+            var installViewModel = new RevitInstallViewModel(customerData, BL.BelviLixMgr.GetBelviLixSystems(uiDoc, null), project, viewMode, validateSystems);
+            var dialogResult = ShowInstallDialog(installViewModel, viewMode);
             if (dialogResult.HasValue && dialogResult.Value == true)
             {
-                InstallProducts(autoCADInstallVM.AhusAndComponentsVM);
+                InstallProducts(installViewModel.AhusAndComponentsVM);
             }
-            autoCADInstallVM.Dispose();
+            installViewModel.Dispose();
         }
 
         /// <summary>
@@ -410,10 +410,10 @@ namespace BelviLix.Plugins.Revit
         /// <summary>
         /// Shows window to install
         /// </summary>
-        /// <param name="autoCADInstallVM">View model for install dialog</param>
-        private bool? ShowInstallDialog(RevitInstallViewModel autoCADInstallVM, InstallViewMode viewMode)
+        /// <param name="installViewModel">View model for install dialog</param>
+        private bool? ShowInstallDialog(RevitInstallViewModel installViewModel, InstallViewMode viewMode)
         {
-            var window = new BelviLix.Plugins.UI.RevitInstallView(autoCADInstallVM);
+            var window = new BelviLix.Plugins.UI.RevitInstallView(installViewModel);
             return window.ShowDialog();
         }
 

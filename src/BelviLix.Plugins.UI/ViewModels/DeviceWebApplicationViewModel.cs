@@ -215,14 +215,14 @@ namespace BelviLix.Plugins.ViewModels
 					if (counter < configuratorSoundKeys.Length)
 					{
 						float soundValue = 0;
-						int labData = 0;
+						int intSoundValue = 0;
 						if (float.TryParse(sound, NumberStyles.Float, CultureInfo.InvariantCulture, out soundValue))
 						{
 							result = AddPostDataItem(result, configuratorSoundKeys[counter++], soundValue.ToString(CultureInfo.InvariantCulture));
 						}
-						else if (int.TryParse(sound, out labData))
+						else if (int.TryParse(sound, out intSoundValue))
 						{
-							result = AddPostDataItem(result, configuratorSoundKeys[counter++], labData.ToString());
+							result = AddPostDataItem(result, configuratorSoundKeys[counter++], intSoundValue.ToString());
 						}
 						else
 						{

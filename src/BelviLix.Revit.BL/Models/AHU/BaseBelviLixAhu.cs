@@ -453,8 +453,8 @@ namespace BelviLix.Plugins.Models.AHU
       {
         if (conn.Domain == Domain.DomainHvac)
         {
-          XYZ temporal = ((FamilyInstance)conn.Owner).GetTransform().Inverse.OfPoint(conn.Origin);
-          XYZ location = new XYZ(temporal.X * FeetToMillimeters, temporal.Y * FeetToMillimeters, temporal.Z * FeetToMillimeters);
+          XYZ localOrigin = ((FamilyInstance)conn.Owner).GetTransform().Inverse.OfPoint(conn.Origin);
+          XYZ location = new XYZ(localOrigin.X * FeetToMillimeters, localOrigin.Y * FeetToMillimeters, localOrigin.Z * FeetToMillimeters);
           if (current.DistanceTo(location) < maxDistance)
           {
             duct = GetDuctNearConnector(conn, String.Empty);
@@ -510,14 +510,14 @@ namespace BelviLix.Plugins.Models.AHU
         {
           Document familyDoc = UiDoc.Document.EditFamily(Instance.Symbol.Family);
 
-          Transaction trans2 = new Transaction(familyDoc);
-          trans2.Start("Set params to read-only");
+          Transaction transaction = new Transaction(familyDoc);
+          transaction.Start("Set params to read-only");
           CElementParameters paramsahu = new CElementParameters(UiDoc.Document.GetElement(Instance.GetTypeId()));
           SetFamilyParameterToReadOnly(familyDoc, paramsahu, CSharedParamId.InstanceXSize);
           SetFamilyParameterToReadOnly(familyDoc, paramsahu, CSharedParamId.InstanceYSize);
           SetFamilyParameterToReadOnly(familyDoc, paramsahu, CSharedParamId.InstanceZSize);
 
-          trans2.Commit();
+          transaction.Commit();
           familyDoc.LoadFamily(UiDoc.Document, new FamilyLoadOption());
         }
       }
@@ -872,8 +872,8 @@ namespace BelviLix.Plugins.Models.AHU
 
     private XYZ GetConnectorLocation(Connector conn)
     {
-      XYZ temporal = ((FamilyInstance)conn.Owner).GetTransform().Inverse.OfPoint(conn.Origin);
-      return new XYZ((temporal.X * FeetToMillimeters), (temporal.Y * FeetToMillimeters), (temporal.Z * FeetToMillimeters));
+      XYZ localOrigin = ((FamilyInstance)conn.Owner).GetTransform().Inverse.OfPoint(conn.Origin);
+      return new XYZ((localOrigin.X * FeetToMillimeters), (localOrigin.Y * FeetToMillimeters), (localOrigin.Z * FeetToMillimeters));
     }
 
     protected void SetSystems(Element element, BaseBelviLixAhu ahuOrComponent)
@@ -881,13 +881,13 @@ namespace BelviLix.Plugins.Models.AHU
       if (UpdateAction != UpdateActions.REFRESH) //When updating or creating
       {
         List<ConnectorData> connectors = GetConnectors(element, ahuOrComponent);
-        FilteredElementCollector elementCollector = new FilteredElementCollector(UiDoc.Document);
-        elementCollector.WherePasses(new ElementClassFilter(typeof(MechanicalSystem)));
-        List<MechanicalSystem> mechanicalSystems = elementCollector.ToElements().Cast<MechanicalSystem>().ToList();
+        FilteredElementCollector mechanicalSystemCollector = new FilteredElementCollector(UiDoc.Document);
+        mechanicalSystemCollector.WherePasses(new ElementClassFilter(typeof(MechanicalSystem)));
+        List<MechanicalSystem> mechanicalSystems = mechanicalSystemCollector.ToElements().Cast<MechanicalSystem>().ToList();
 
-        FilteredElementCollector elementCollector2 = new FilteredElementCollector(UiDoc.Document);
-        elementCollector2.WherePasses(new ElementClassFilter(typeof(PipingSystem)));
-        List<PipingSystem> pipeSystems = elementCollector2.ToElements().Cast<PipingSystem>().ToList();
+        FilteredElementCollector pipingSystemCollector = new FilteredElementCollector(UiDoc.Document);
+        pipingSystemCollector.WherePasses(new ElementClassFilter(typeof(PipingSystem)));
+        List<PipingSystem> pipeSystems = pipingSystemCollector.ToElements().Cast<PipingSystem>().ToList();
 
         if (UpdateAction == UpdateActions.REPLACE)
         {
@@ -898,8 +898,8 @@ namespace BelviLix.Plugins.Models.AHU
             throw new Exception("Cannot get the instance when trying to set systems.");
           }
 
-          Dictionary<Connector, MechanicalSystem> allocations = new Dictionary<Connector, MechanicalSystem>();
-          Dictionary<Connector, PipingSystem> allocations2 = new Dictionary<Connector, PipingSystem>();
+          Dictionary<Connector, MechanicalSystem> ductAllocations = new Dictionary<Connector, MechanicalSystem>();
+          Dictionary<Connector, PipingSystem> pipeAllocations = new Dictionary<Connector, PipingSystem>();
 
           foreach (ConnectorData connFromInstance in GetConnectors(ahuOrComponent.Instance, ahuOrComponent))
           {
@@ -920,7 +920,7 @@ namespace BelviLix.Plugins.Models.AHU
                       MechanicalSystem system = mechanicalSystems.FirstOrDefault(m => m.UniqueId == connFromInstance.CConnector.MEPSystem.UniqueId);
                       if (system != null && Connections.FirstOrDefault(conn => conn.SystemTypeID == connData.SystemTypeID && !string.IsNullOrWhiteSpace(conn.SystemTypeID)) != null)
                       {
-                        allocations.Add(connData.CConnector, system);
+                        ductAllocations.Add(connData.CConnector, system);
                       }
                     }
                   }
@@ -934,7 +934,7 @@ namespace BelviLix.Plugins.Models.AHU
                       PipingSystem system = pipeSystems.FirstOrDefault(m => m.UniqueId == connFromInstance.CConnector.MEPSystem.UniqueId);
                       if (system != null && Connections.FirstOrDefault(conn => conn.GetSystemTypeEWA() == connData.SystemType) != null)
                       {
-                        allocations2.Add(connData.CConnector, system);
+                        pipeAllocations.Add(connData.CConnector, system);
                       }
                     }
                   }
@@ -945,14 +945,14 @@ namespace BelviLix.Plugins.Models.AHU
 
           Remove(ahuOrComponent.Instance);
 
-          foreach (KeyValuePair<Connector, MechanicalSystem> intall in allocations)
+          foreach (KeyValuePair<Connector, MechanicalSystem> allocation in ductAllocations)
           {
-            SetConnectorToMechanicalSystem(intall.Key, intall.Value);
+            SetConnectorToMechanicalSystem(allocation.Key, allocation.Value);
           }
 
-          foreach (KeyValuePair<Connector, PipingSystem> intall in allocations2)
+          foreach (KeyValuePair<Connector, PipingSystem> allocation in pipeAllocations)
           {
-            SetConnectorToPipingSystem(intall.Key, intall.Value);
+            SetConnectorToPipingSystem(allocation.Key, allocation.Value);
           }
 
           foreach (Connector conn in instance.MEPModel.ConnectorManager.Connectors)
@@ -1133,11 +1133,11 @@ namespace BelviLix.Plugins.Models.AHU
         ConnectorSet allRefs = connector.AllRefs;
         if (allRefs != null)
         {
-          foreach (Connector cfic in allRefs)
+          foreach (Connector connectedConnector in allRefs)
           {
-            if (cfic.ConnectorType == ConnectorType.Curve || cfic.ConnectorType == ConnectorType.End || cfic.ConnectorType == ConnectorType.Physical)
+            if (connectedConnector.ConnectorType == ConnectorType.Curve || connectedConnector.ConnectorType == ConnectorType.End || connectedConnector.ConnectorType == ConnectorType.Physical)
             {
-              Element owner = cfic.Owner;
+              Element owner = connectedConnector.Owner;
               if (ignoredElementId.Equals(owner.Id.ToString()))
                 return null;
 
@@ -1324,12 +1324,12 @@ namespace BelviLix.Plugins.Models.AHU
         {
           string ahuProductCode = String.Format("{0}_{1}", ProductCode, count.ToString());
           count++;
-          var unqueFamilySymbols =
+          var sameNameFamilySymbols =
           from FamilySymbol family in new FilteredElementCollector(UiDoc.Document).WherePasses(new ElementClassFilter(typeof(FamilySymbol))).WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_MechanicalEquipment))
           where family.Name == ahuProductCode
           select family;
 
-          if (unqueFamilySymbols.FirstOrDefault() == null)
+          if (sameNameFamilySymbols.FirstOrDefault() == null)
           {
             belviLixAhu.ProductCode = ahuProductCode;
             changeProductCode = false;
@@ -1347,7 +1347,7 @@ namespace BelviLix.Plugins.Models.AHU
         where family.Name.Contains(comp.ProductCode)
         select family;
 
-        bool productCode = true;
+        bool keepProductCode = true;
         foreach (FamilySymbol familySymbol in familySymbols)
         {
           if (familySymbol != null)
@@ -1360,7 +1360,7 @@ namespace BelviLix.Plugins.Models.AHU
               {
                 continue;
               }
-              productCode = false;
+              keepProductCode = false;
               break;
             }
             else
@@ -1370,7 +1370,7 @@ namespace BelviLix.Plugins.Models.AHU
           }
         }
 
-        if (!productCode)
+        if (!keepProductCode)
         {
           string ductProductCode = String.Format("{0}_{1}x{2}x{3}", comp.ProductCode, comp.Width, comp.Height, comp.Length);
           belviLixAhu.Childs.Where(p => p.ID == comp.ID).ToList().ForEach(p => p.ProductCode = ductProductCode);
