@@ -114,7 +114,7 @@ namespace BelviLix.Plugins.Revit.BL
           symbol.Activate();
         }
 
-        XYZ point = ((FamilyInstance)connector.Owner).GetTransform().OfPoint(location * (1 / 304.8));
+        XYZ point = ((FamilyInstance)connector.Owner).GetTransform().OfPoint(location * CPluginAhuCreator.MillimetersToFeet);
         FamilyInstance plug = doc.Create.NewFamilyInstance(point, symbol, level, StructuralType.NonStructural);
         plug.MEPModel.ConnectorManager.Connectors.Cast<Connector>().First().ConnectTo(connector);
         transaction.Commit();

@@ -21,7 +21,7 @@ namespace BelviLix.Plugins.Revit.BL
     public const string RelatedAhuIdParameter = "BelviLix related unit id";
     public const string DocumentsParameter = "BelviLix documents";
 
-    private const double MillimetersToFeet = 1 / 304.8;
+    internal const double MillimetersToFeet = 1 / 304.8;
 
     private readonly Application m_app;
     private readonly Document m_doc;

@@ -394,7 +394,7 @@ namespace BelviLix.Plugins.Revit
         {
             var newMagiAhu = newAhu as BelviLixAhu;
 
-            newMagiAhu.Instance = (selectedAhu as BelviLixAhu).Instance as FamilyInstance;
+            newMagiAhu.Instance = (selectedAhu as BelviLixAhu).Instance;
 
             if (selectedAhu.Childs.FindAll(component => component.UpdateAction == UpdateActions.CREATE).Count > 0 || newAhu.Childs.Count > selectedAhu.Childs.Count)
             {

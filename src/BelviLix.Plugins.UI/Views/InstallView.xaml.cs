@@ -22,7 +22,7 @@ namespace BelviLix.Plugins.UI.Views
 
     public object PreviewContent
     {
-      get { return (object)this.GetValue( PreviewContentProperty ); }
+      get { return this.GetValue( PreviewContentProperty ); }
       set { this.SetValue( PreviewContentProperty, value ); }
     }
 

@@ -61,9 +61,7 @@ namespace Welvidor.RevitCommonUtils
         {
             get 
             {
-                String orig_name = m_name;
-
-                return orig_name;
+                return m_name;
             }
         }
 

@@ -80,10 +80,10 @@ namespace BelviLix.Plugins.Models.AHU
 
     public override bool Replace(PluginAhu newAhu)
     {
-      (newAhu as BaseBelviLixAhu).InstallationHeight_mm = InstallationHeight_mm;
+      newAhu.InstallationHeight_mm = InstallationHeight_mm;
       (newAhu as BaseBelviLixAhu).Instance = Instance;
-      (newAhu as BaseBelviLixAhu).UpdateAction = UpdateActions.REPLACE;
-      (newAhu as BaseBelviLixAhu).Selected = true;
+      newAhu.UpdateAction = UpdateActions.REPLACE;
+      newAhu.Selected = true;
       return true;
     }
 
