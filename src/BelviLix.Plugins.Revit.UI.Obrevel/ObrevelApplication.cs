@@ -51,7 +51,7 @@ namespace BelviLix.Plugins.Revit.UI
     }
 
     /// <summary>
-    /// A ribbon command: initializes the command data and runs the job.
+    /// A ribbon command: initializes the command data and runs the command.
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     public abstract class AhuCommand : IExternalCommand

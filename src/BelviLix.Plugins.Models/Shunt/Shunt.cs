@@ -197,8 +197,8 @@ namespace BelviLix.Plugins.Models.Shunt
         {
             if (customerShunt_.CValve.Position == (short)ControlValve.CircuitPosition.Primary)
             {
-                var b = customerShunt_.PrimCircuit.DrivingPressure_kPa - customerShunt_.CValve.PressureDrop_kPa;
-                customerShunt_.BValve.KV = (36 * customerShunt_.PrimCircuit.Flow_ls) / Math.Sqrt(b);
+                var bValvePressureDrop = customerShunt_.PrimCircuit.DrivingPressure_kPa - customerShunt_.CValve.PressureDrop_kPa;
+                customerShunt_.BValve.KV = (36 * customerShunt_.PrimCircuit.Flow_ls) / Math.Sqrt(bValvePressureDrop);
             }
         }
 

@@ -286,14 +286,14 @@ namespace BelviLix.Plugins.Models.AHU
       Transaction transaction = new Transaction(UiDoc.Document, "Set duct component parameters");
       transaction.Start();
 
-      CElementParameters paramsahu = new CElementParameters(element);
-      paramsahu.setValue(BuiltInParameter.INSTANCE_ELEVATION_PARAM, component.InstallationHeight_mm, DisplayUnitType.DUT_MILLIMETERS);
+      CElementParameters componentParams = new CElementParameters(element);
+      componentParams.setValue(BuiltInParameter.INSTANCE_ELEVATION_PARAM, component.InstallationHeight_mm, DisplayUnitType.DUT_MILLIMETERS);
 
       foreach (ModelProperty property in component.Properties)
       {
         if (component.Properties.GetVisibility(property.ID))
         {
-          paramsahu.setValue(property.Description, String.Format("{0} {1}", property.GetValue<string>(), property.Unit));
+          componentParams.setValue(property.Description, String.Format("{0} {1}", property.GetValue<string>(), property.Unit));
         }
       }
 
@@ -304,18 +304,18 @@ namespace BelviLix.Plugins.Models.AHU
 
         if (con.Properties.GetVisibility("Qv_ls"))
         {
-          paramsahu.setValue(String.Format("{0} {1}", conDescription, "Flow"), con.Qv_ls, DisplayUnitType.DUT_LITERS_PER_SECOND);
+          componentParams.setValue(String.Format("{0} {1}", conDescription, "Flow"), con.Qv_ls, DisplayUnitType.DUT_LITERS_PER_SECOND);
         }
 
         if (con.Properties.GetVisibility("Dp_Pa"))
         {
-          paramsahu.setValue(String.Format("{0} {1}", conDescription, "Pressure drop"), con.Dp_Pa, DisplayUnitType.DUT_PASCALS);
+          componentParams.setValue(String.Format("{0} {1}", conDescription, "Pressure drop"), con.Dp_Pa, DisplayUnitType.DUT_PASCALS);
         }
 
         if (con.Properties.GetVisibility("SoundGeneration_dB"))
         {
           string soundValues = String.Join(" ", con.SoundGeneration_dB.ToArray());
-          paramsahu.setValue(String.Format("{0} {1}", conDescription, "Sound generation"), String.Format("{0} {1}", soundValues, "dB"));
+          componentParams.setValue(String.Format("{0} {1}", conDescription, "Sound generation"), String.Format("{0} {1}", soundValues, "dB"));
         }
       }
 
